@@ -1,0 +1,38 @@
+using UnityEngine;
+
+// New particle system (shuriken)
+
+[RequireComponent(typeof(ParticleSystem))]
+public class AutoDestructShuriken : MonoBehaviour {
+
+    public bool OnlyDeactivate;
+    /// <summary>
+    /// After one emission duration the system is checked. A looping system is destroyed at that
+    /// point too, unless OnlyDeactivate is set.
+    /// </summary>
+    void OnEnable()
+    {
+        ParticleSystem ps = GetComponent<ParticleSystem>();
+        Invoke("CheckIfAlive", ps.duration);
+    }
+
+    void OnDisable()
+    {
+        // Cancelled so a disabled, pooled instance is not destroyed on a stale timer.
+        CancelInvoke("CheckIfAlive");
+    }
+
+    void CheckIfAlive()
+    {
+        // When set, nothing happens here and the object is left as it is.
+        if (OnlyDeactivate)
+        {
+        }
+        else
+        {
+            if (gameObject != null && gameObject.activeInHierarchy)
+                Destroy(gameObject);
+        }
+    }
+
+}

@@ -1,0 +1,74 @@
+using UnityEngine;
+using UnityEngine.UI;
+using I2.Loc;
+
+public class FriendsListItem : MonoBehaviour 
+{
+	#region UnityInspektorFields
+
+	[SerializeField]
+	Image avatarImage;
+
+	[SerializeField]
+	Text friendNameText;
+
+	[SerializeField]
+	Text friendLevelText;
+
+	[SerializeField]
+	Text friendStatisticsText;
+
+	[SerializeField]
+	Button friendInviteButton;
+
+	#endregion
+
+	#region CustomFields
+
+	PlayerPackage currentPlayer;
+
+	AgainstFriendsScreen againstFriendsScreen;
+
+	string facebookUserId;
+
+	#endregion
+
+	#region CustomMethods
+
+	public void ParseFriendsListData(PlayerPackage data, AgainstFriendsScreen parentScreen)
+	{		
+		againstFriendsScreen = parentScreen;
+
+		currentPlayer = data;
+
+		// StartCoroutine cannot run on an inactive object, so the avatar is only loaded while this
+		// item is active in the hierarchy.
+		if(gameObject.activeInHierarchy)
+			StartCoroutine(Helpers.LoadImage(avatarImage, data.PlayerAvatarUrl));
+
+		friendNameText.text = data.PlayerName;
+
+		friendLevelText.text = ScriptLocalization.Get("PlayerLevel." + (int)currentPlayer.PlayerLevel);
+
+		int oldWinStreak = 0;
+
+		int oldWins = 0;
+
+		// GetScore fills both counters by ref. The label shows wins first, then streak: 5 wins and
+		// a streak of 2 gives "5 - 2".
+		FriendsController.Instance.GetScore(ref oldWinStreak, ref oldWins, data);
+
+		friendStatisticsText.text = oldWins + " - " + oldWinStreak;
+
+		facebookUserId = data.FacebookUserId;
+	}
+
+	/// <summary>
+	/// ParseFriendsListData must run first, or both fields are still null.
+	/// </summary>
+	public void ActionOnPlayClick()
+	{	
+		againstFriendsScreen.PlayAgainstFriend(currentPlayer);
+	}
+	#endregion
+}
