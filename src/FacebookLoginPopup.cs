@@ -63,7 +63,7 @@ public class FacebookLoginPopup : MonoBehaviour
 
 	private void HandleOnGameScreenChanged(GameState.GameScreen gameScreen)
 	{
-		if (gameScreen != GameState.GameScreen.Menu) {
+		if (gameScreen != GameState.GameScreen.MainMenu) {
 			StartAnimateOut();
 		}
 	}

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PlayRoomScreen;
+using static PlayRoomScreen;
 using System;
 
 //Global class for holding FacebookFriends, Foes (players that you recently play against), Matches (still ongoing and to seen finished matches), Results (data for score table).

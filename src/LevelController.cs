@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using AssemblyCSharp;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;

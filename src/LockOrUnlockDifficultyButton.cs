@@ -28,7 +28,7 @@ public class LockOrUnlockDifficultyButton : MonoBehaviour
         this.Unlocked.SetActive(false);
 		this.GetComponent<Button>().interactable = false;
 
-		if (this.difficulty == LevelController.LevelDifficulty.Starter)
+		if (this.difficulty == LevelController.LevelDifficulty.Easy)
 		{
 			this.Locked.SetActive(false);
             this.Unlocked.SetActive(true);

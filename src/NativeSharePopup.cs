@@ -84,7 +84,7 @@ public class NativeSharePopup : MonoBehaviour {
 
 	void HandleOnGameScreenChanged (GameState.GameScreen gameScreen)
 	{
-		if (gameScreen != GameState.GameScreen.MAIN_MENU) {
+		if (gameScreen != GameState.GameScreen.MainMenu) {
 			StartAnimateOut ();
 		}
 	}

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using EasyMobile;
-using GameDevWare.Serialization;
 
 /// <summary>
 /// Central access point for showing and hiding the game's popups; each Show method activates the

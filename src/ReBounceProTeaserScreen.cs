@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using EasyMobile;
 using com.adjust.sdk;
 
 public class ReBounceProTeaserScreen : MonoBehaviour

@@ -838,7 +838,7 @@ public class ServerCommunicationController : MonoBehaviour
                     // the server so the reward is not granted again on the next login.
                     if (Reward.GetNewAppInvitesCount() > 0)
                     {
-                        EnergyController.Instance.SetEnergyRecoverReward(EnergyController.EnergyRecoverType.SuccessfulInvite);
+                        EnergyController.Instance.SetEnergyRecoverReward(EnergyController.EnergyRecoverType.SuccessfulInvite, true);
                         ResetInvite();
                     }
 

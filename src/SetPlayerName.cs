@@ -33,7 +33,7 @@ public class SetPlayerName : MonoBehaviour
             }
             else
             {
-                for (int i = 0; i < (int)GuestData.GuestPlayers.Count; i++)
+                for (int i = 0; i < System.Enum.GetValues(typeof(GuestData.GuestPlayers)).Length; i++)
                 {
                     if (((GuestData.GuestPlayers) i).ToString() == playerName)
                     {

@@ -15,7 +15,7 @@ public class TryPackage
 		Reset ();
 	}
 
-	public TryPackage (Vector3 force, Vector3 startPositionInWorld, float time, long frameCnt)
+	public TryPackage (Vector3 force, Vector3 startPositionInWorld, float time, long frameCnt = -1)
 	{
 		Force = force;
 		StartPositionInWorld = startPositionInWorld;

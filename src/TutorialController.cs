@@ -158,14 +158,14 @@ public class TutorialController : MonoBehaviour
 
         if (step == TutorialStep.StartLevel1)
         {
-            PopupController.Instance.ShowTutorialPopup(step, delay: 4f);
+            PopupController.Instance.ShowTutorialPopup(step, timeTillHideAutomatically: 4f);
         }
         else
         {
             if (OnTutorialLevelSpawn != null)
                 OnTutorialLevelSpawn();
 
-            PopupController.Instance.ShowTutorialPopup(step, delay: 2f);
+            PopupController.Instance.ShowTutorialPopup(step, timeTillHideAutomatically: 2f);
         }
 
         playFingerAnimation = true;

@@ -86,7 +86,7 @@ public class ValnenexGameScorePopup : MonoBehaviour
     /// </summary>
     private void HandleOnGameScreenChanged(GameState.GameScreen gameScreen)
     {
-        if (gameScreen != GameState.GameScreen.Menu)
+        if (gameScreen != GameState.GameScreen.MainMenu)
         {
             this.StopAllCoroutines();
             this.StartCoroutine(this.AnimateOutInstantly());

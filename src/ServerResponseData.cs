@@ -1,0 +1,6 @@
+public class ServerResponseData
+{
+	public ServerResponseStatus Status;
+	public JSONObject JsonData;
+	public string Token;
+}

@@ -1,0 +1,48 @@
+// Stand-in for Unity's UnityEngine.Rigidbody (holds its state; a force changes the velocity at once, nothing is simulated).
+namespace UnityEngine
+{
+	public enum ForceMode
+	{
+		Force = 0,
+		Impulse = 1,
+		VelocityChange = 2,
+		Acceleration = 5
+	}
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity;
+		public float mass = 1f;
+		public bool isKinematic;
+		public bool useGravity = true;
+
+		public void AddForce(Vector3 force)
+		{
+			AddForce(force, ForceMode.Force);
+		}
+
+		// The velocity change the engine would apply in one physics step.
+		public void AddForce(Vector3 force, ForceMode mode)
+		{
+			if (isKinematic)
+			{
+				return;
+			}
+			switch (mode)
+			{
+				case ForceMode.Force:
+					velocity += force / mass * Time.fixedDeltaTime;
+					break;
+				case ForceMode.Acceleration:
+					velocity += force * Time.fixedDeltaTime;
+					break;
+				case ForceMode.Impulse:
+					velocity += force / mass;
+					break;
+				default:
+					velocity += force;
+					break;
+			}
+		}
+	}
+}

@@ -1,0 +1,20 @@
+// Stand-in for Unity's UnityEngine.ParticleSystem (holds whether it plays; emits nothing).
+namespace UnityEngine
+{
+	public class ParticleSystem : Component
+	{
+		public float duration = 5f;
+
+		public bool isPlaying { get; private set; }
+
+		public void Play()
+		{
+			isPlaying = true;
+		}
+
+		public void Stop()
+		{
+			isPlaying = false;
+		}
+	}
+}
