@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// Starts the game as the start does (the main scene through the example's SceneBuilder), against the stand-in game server
+// run in-process on a free loopback port; a new data folder is a new install, the same one a returning player.
+public sealed class GameRun : IDisposable
+{
+	static GameServer.Server server;
+
+	public readonly string DataDir;
+
+	public GameRun(string dataDir = null)
+	{
+		if (server == null) server = GameServer.Server.Start(0);
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+		DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		PlayerLoop.Reset();
+		SceneBuilder.Start();
+		PlayerLoop.Frame();
+	}
+
+	public void Wait(float seconds) { PlayerLoop.Run(seconds); }
+
+	public void Tap(string command) { Program.Run(command); }
+
+	public void Dispose()
+	{
+		PlayerLoop.Quit();
+		PlayerLoop.Reset();
+	}
+}
