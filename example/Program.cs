@@ -1,5 +1,6 @@
 // The start: loads the main scene as Unity does at launch, then reads taps and time on standard input, one a line:
-// "ComponentType.Method [args]" calls that public method on the live component, "wait SECONDS" runs frames, "quit" ends.
+// "ComponentType.Method [args]" calls that public method on the live component, "show Screen/Panel" shows a panel of the main UI
+// as a button does, "wait SECONDS" runs frames, "quit" ends.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -52,9 +53,19 @@ public static class Program
 
 	static void Tap(string command, string[] args)
 	{
+		if (command == "show")
+		{
+			// A button whose click shows a panel of the main UI (GameObject.SetActive(true)), e.g. "show MainMenuScreen/AgainstFriendsScreen".
+			Transform panel = GameObject.Find("MainUI").transform.Find(args[0]);
+			if (panel == null) throw new ArgumentException("no panel " + args[0]);
+			panel.gameObject.SetActive(true);
+			return;
+		}
 		int dot = command.LastIndexOf('.');
-		Type type = typeof(GameState).Assembly.GetType(command.Substring(0, dot));
-		if (type == null) throw new ArgumentException("no component " + command.Substring(0, dot));
+		// "Type@object.Method" taps the component on the object of that name, where several are live (e.g. the earn-points packages).
+		string[] names = command.Substring(0, dot).Split('@');
+		Type type = typeof(GameState).Assembly.GetType(names[0]);
+		if (type == null) throw new ArgumentException("no component " + names[0]);
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 			.FirstOrDefault(m => m.Name == command.Substring(dot + 1) && m.GetParameters().Length == args.Length);
 		if (method == null) throw new ArgumentException("no public method " + command + " with " + args.Length + " arguments");
@@ -62,7 +73,7 @@ public static class Program
 		if (!method.IsStatic)
 		{
 			Object[] live = Object.FindObjectsOfType(type);
-			target = live.FirstOrDefault();
+			target = live.FirstOrDefault(o => names.Length == 1 || o.name == names[1]);
 			if (target == null) throw new ArgumentException("no active " + type.Name);
 		}
 		ParameterInfo[] parameters = method.GetParameters();

@@ -1,5 +1,6 @@
 // The start's main scene: builds "PlayRoom_scene" from Resources/PlayRoom_scene.json, as Unity loads the scene file.
 // One generic loader sets the fields that the scene held by name; every other serialized reference gets a blank placeholder.
+// Values are given per component type; an object's own "values" (per component type) come first, field by field.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,23 +18,29 @@ public static class SceneBuilder
 	static readonly Assembly gameAssembly = typeof(GameState).Assembly;
 	static readonly List<GameObject> sceneObjects = new List<GameObject>();
 	static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+	static readonly Dictionary<GameObject, JSONObject> objectValues = new Dictionary<GameObject, JSONObject>();
 	static int depth;
 
-	// Registers the main scene and loads it, as Unity does at launch.
+	// Registers the main scene and loads it, as Unity does at launch, then sends OnApplicationPause(false) as Unity does after Awake.
 	public static void Start()
 	{
 		SceneManager.RegisterSceneBuilder(MainScene, Build);
 		SceneManager.LoadNow(MainScene, LoadSceneMode.Single);
+		PlayerLoop.Pause(false);
 	}
 
 	static void Build()
 	{
 		JSONObject scene = new JSONObject(File.ReadAllText(Path.Combine(Resources.Folder, MainScene + ".json")));
+		// A reload keeps the roots that survived it (DontDestroyOnLoad) instead of building them twice.
+		List<GameObject> kept = sceneObjects.Where(g => g != null && g.transform.parent == null && g.scene.name == SceneManager.DontDestroyOnLoadScene).ToList();
 		sceneObjects.Clear();
+		objectValues.Clear();
 		List<GameObject> roots = new List<GameObject>();
 		List<bool> rootActive = new List<bool>();
 		foreach (JSONObject item in scene.GetField("objects").list)
 		{
+			if (kept.Any(g => g.name == item.GetField("name").str)) continue;
 			GameObject root = CreateObject(item, null);
 			rootActive.Add(!item.HasField("active") || item.GetField("active").b);
 			roots.Add(root);
@@ -41,8 +48,18 @@ public static class SceneBuilder
 		JSONObject values = scene.GetField("values");
 		foreach (GameObject go in sceneObjects.ToArray())
 			foreach (Component component in go.GetComponents<Component>())
-				if (!(component is Transform)) SetFields(component, values.GetField(component.GetType().Name));
+				if (!(component is Transform)) SetFields(component, Values(values, go, component.GetType().Name));
 		for (int i = 0; i < roots.Count; i++) roots[i].SetActive(rootActive[i]);
+	}
+
+	static JSONObject Values(JSONObject values, GameObject go, string type)
+	{
+		JSONObject shared = values.GetField(type), own;
+		if (!objectValues.TryGetValue(go, out own) || (own = own.GetField(type)) == null) return shared;
+		if (shared != null)
+			foreach (string key in shared.keys)
+				if (!own.HasField(key)) own.AddField(key, shared.GetField(key));
+		return own;
 	}
 
 	static GameObject CreateObject(JSONObject item, Transform parent)
@@ -52,6 +69,7 @@ public static class SceneBuilder
 		if (parent != null) go.transform.SetParent(parent, false);
 		else go.SetActive(false);
 		if (item.HasField("tag")) go.tag = item.GetField("tag").str;
+		if (item.HasField("values")) objectValues[go] = item.GetField("values");
 		if (item.HasField("components"))
 			foreach (JSONObject type in item.GetField("components").list)
 				go.AddComponent(FindType(type.str));
@@ -131,14 +149,15 @@ public static class SceneBuilder
 		return instance;
 	}
 
-	// A scene object that the field names (by its name or as the one object of its type), else a blank placeholder:
-	// "name" a scene object, {"prefab": [components]} a prefab, {"components": [...]} a placeholder holding them.
+	// A scene object that the field names (by its name or as the one object of its type), else a blank placeholder of its own:
+	// "name" a scene object, {"prefab": [components], "layer": name} a prefab, {"components": [...]} a placeholder holding them.
 	static object Reference(Type type, string name, Component owner, JSONObject value)
 	{
 		string wanted = value != null && value.IsString ? value.str : name;
 		if (value != null && value.HasField("prefab"))
 		{
 			GameObject prefab = GameObject.CreateAsset(name);
+			if (value.HasField("layer")) prefab.layer = LayerMask.NameToLayer(value.GetField("layer").str);
 			foreach (JSONObject component in value.GetField("prefab").list) prefab.AddComponent(FindType(component.str));
 			foreach (Component component in prefab.GetComponents<Component>())
 				if (!(component is Transform)) SetFields(component, value.GetField(component.GetType().Name));
@@ -165,7 +184,6 @@ public static class SceneBuilder
 		if (type != typeof(GameObject)) placeholder.AddComponent(type);
 		if (value != null && value.HasField("components"))
 			foreach (JSONObject component in value.GetField("components").list) placeholder.AddComponent(FindType(component.str));
-		sceneObjects.Add(placeholder);
 		foreach (Component component in placeholder.GetComponents<Component>())
 			if (!(component is Transform)) SetFields(component, null);
 		depth--;

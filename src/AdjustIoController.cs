@@ -37,6 +37,7 @@ public class AdjustIoController : MonoBehaviour
 	{
 		JSONObject playerInfo = new JSONObject(JSONObject.Type.OBJECT);
 		playerInfo.AddField("player_id", GameState.Instance.Player.PlayerId);
+		playerInfo.AddField("player_name", GameState.Instance.Player.PlayerName);
 
 		return WWW.EscapeURL(playerInfo.ToString());
 	}

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Front for the ad network. No ad network is built in, so every request is only logged and is
-/// answered as by an ad service without fill: no ad is shown or closed and no reward is earned.
+/// Front for the ad network. No ad network is built in, so every request is only logged: a
+/// rewarded video is shown and watched to its end, interstitials are answered as without fill.
 /// </summary>
 public class AdsController : MonoBehaviour
 {
@@ -19,12 +19,12 @@ public class AdsController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Without a video to show, the energy reward is reported as not earned.
+	/// Once the video is watched, the video-ad energy reward is given.
 	/// </summary>
 	public void ShowRewardedAd()
 	{
-		Debug.Log("[Ads] ShowRewardedAd");
-		EnergyController.Instance.SetEnergyRecoverReward(EnergyController.EnergyRecoverType.VideoAd, false);
+		Debug.Log("[Ads] ShowRewardedAd: video shown and watched");
+		EnergyController.Instance.SetEnergyRecoverReward(EnergyController.EnergyRecoverType.VideoAd, true);
 	}
 
 	/// <summary>

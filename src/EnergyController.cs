@@ -255,10 +255,12 @@ public class EnergyController : MonoBehaviour {
 
 	void OnEnable(){
 		FacebookController.OnFacebookLoginCompleted += HandleOnFacebookLoginCompleted;
+		GameController.OnInvestOneEnergy += RemoveEnergy;
 	}
 
 	void OnDisable(){
 		FacebookController.OnFacebookLoginCompleted -= HandleOnFacebookLoginCompleted;
+		GameController.OnInvestOneEnergy -= RemoveEnergy;
 	}
 
 	void Update(){
@@ -318,9 +320,9 @@ public class EnergyController : MonoBehaviour {
 	}
 
 	int GetNewRecoverEnergyDurationAfterLoadInSeconds(int amountOfRecoveredEnergySlotsAfterLoad, DateTime lastSaveTime){
-		// This is the time left over after whole slots, clamped to 0..slot duration, and passed on
-		// as the new timer's duration.
-		int recoverTime = GetDurationTimePlayerWasAwayInSeconds(lastSaveTime) - BalancingController.Instance.RecoverEnergySlotDurationInSeconds * amountOfRecoveredEnergySlotsAfterLoad;
+		// The time left over after whole slots was already spent toward the next slot, so the new
+		// timer gets the rest of a slot duration, clamped to 0..slot duration.
+		int recoverTime = BalancingController.Instance.RecoverEnergySlotDurationInSeconds - (GetDurationTimePlayerWasAwayInSeconds(lastSaveTime) - BalancingController.Instance.RecoverEnergySlotDurationInSeconds * amountOfRecoveredEnergySlotsAfterLoad);
 		
 		recoverTime = Mathf.Clamp(recoverTime, 0, BalancingController.Instance.RecoverEnergySlotDurationInSeconds);
 		

@@ -63,13 +63,13 @@ public static class Helpers
 	{
 		var marchDaylightStart = new DateTime(date.Year, 3, 1);
 
-		var marchDaylightFirstMonday = 8 - (int)marchDaylightStart.DayOfWeek + 7;
+		var marchDaylightFirstMonday = (7 - (int)marchDaylightStart.DayOfWeek) % 7 + 8;
 
 		marchDaylightStart = new DateTime(date.Year, 3, marchDaylightFirstMonday, 2, 0, 0);
 
 		var novemberDaylightStart = new DateTime(date.Year, 11, 1);
 
-		var novemberDaylightFirstmonday = 8 - (int)novemberDaylightStart.DayOfWeek;
+		var novemberDaylightFirstmonday = (7 - (int)novemberDaylightStart.DayOfWeek) % 7 + 1;
 
 		novemberDaylightStart = new DateTime(date.Year, 11, novemberDaylightFirstmonday, 2, 0, 0);
 		

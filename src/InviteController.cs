@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Remembers the player whose invite link brought this install and accepts that invite on the
-/// server once, as soon as the player is logged in.
+/// Keeps the player whose invite link brought this install (the link's label, written by
+/// AdjustIoController.GetPlayerInfoJsonString, comes back with the install's attribution) and
+/// whether the server has accepted that invite, which it does once, when the player is logged in.
 /// </summary>
 public class InviteController : MonoBehaviour {
 
@@ -33,16 +34,8 @@ public class InviteController : MonoBehaviour {
 
 	#region public interface
 
-	/// <summary>
-	/// Only the first inviting player counts, and a player cannot invite themselves.
-	/// </summary>
 	public void SetInvitingPlayer(string playerId){
-		if (!string.IsNullOrEmpty (invitingPlayerId) || string.IsNullOrEmpty (playerId) || playerId == GameState.Instance.Player.PlayerId) {
-			return;
-		}
-
 		invitingPlayerId = playerId;
-		SaveValues ();
 		AcceptInvite ();
 	}
 
@@ -60,7 +53,6 @@ public class InviteController : MonoBehaviour {
 		jsonInvite.AddField ("InvitingPlayerId", invitingPlayerId);
 		jsonInvite.AddField ("IsInviteAccepted", isInviteAccepted);
 		PlayerPrefs.SetString ("Invite", jsonInvite.ToString ());
-		PlayerPrefs.Save ();
 	}
 
 	#endregion
@@ -80,7 +72,6 @@ public class InviteController : MonoBehaviour {
 		}
 
 		isInviteAccepted = true;
-		SaveValues ();
 		ServerCommunicationController.Instance.AcceptInvite (invitingPlayerId);
 	}
 }

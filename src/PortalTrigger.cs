@@ -36,7 +36,7 @@ public class PortalTrigger : MonoBehaviour
 
             if (targetPortal == null)
             {
-                BallController.Instance.BallHitsBlackHolePortal(GetComponent<Collider>().gameObject);
+                BallController.Instance.BallHitsBlackHolePortal(collider.gameObject);
             }
             else
             {

@@ -288,6 +288,7 @@ public class ResultScreen : MonoBehaviour {
     /// </summary>
     public void SetChallengePlayer(PlayerPackage player) {
         invitedPlayer = player;
+        currentMatch = null;
         SetCreateMatch();
 
         if (animator != null) {

@@ -92,25 +92,25 @@ public class Reward {
 
 	/// <summary>
 	/// Tiers are treated as an ordered ladder: the result is the tier after the user's claimed one,
-	/// or an empty struct when the last tier is claimed. Later claims in userGoldfeverRewards
+	/// or an empty struct when the last tier is claimed. Later claims in userValnenexRewards
 	/// override earlier ones.
 	/// </summary>
 	public RewardsAvailable GetCurrentReward() {
-		if (rewardsGoldfeverAvailableList == null || rewardsGoldfeverAvailableList.Count == 0) {
+		if (rewardsAvailableList == null || rewardsAvailableList.Count == 0) {
 			// A default struct has a null key and null lists; callers must check for that.
 			return new RewardsAvailable();
 		}
-		RewardsAvailable currentReward = rewardsGoldfeverAvailableList[0];
+		RewardsAvailable currentReward = rewardsAvailableList[0];
 
-		foreach (InfoType rewardsAvailable in userGoldfeverRewards) {
+		foreach (InfoType rewardsAvailable in userValnenexRewards) {
 			string userRewardKey = rewardsAvailable.type;
 			int rewardCounter = 0;
-			foreach (RewardsAvailable availableReward in rewardsGoldfeverAvailableList) {
+			foreach (RewardsAvailable availableReward in rewardsAvailableList) {
 				string availableRewardKey = availableReward.GetKey();
 				if (userRewardKey == availableRewardKey) {
 					int nextRewardIndex = rewardCounter + 1;
-					if (nextRewardIndex < rewardsGoldfeverAvailableList.Count) {
-						currentReward = rewardsGoldfeverAvailableList[nextRewardIndex];
+					if (nextRewardIndex < rewardsAvailableList.Count) {
+						currentReward = rewardsAvailableList[nextRewardIndex];
 						break;
 					} else {
 						currentReward = new RewardsAvailable();

@@ -145,11 +145,12 @@ public class ShadowBallController : MonoBehaviour {
 
 	private void HandleOnStartLevel(){
 		playerSubmittedTries = new List<TryPackage> ();
+		// Set for auto play too, whose timer starts with the player's first throw.
+		spawnNewShadowBall = true;
 		// The tutorial and auto-play mode never start the timer here.
 		if (isTryDummy || GameState.Instance.CurrentGameScreen == GameState.GameScreen.Tutorial) {
 			return;
 		}
-		spawnNewShadowBall = true;
 		StopAllCoroutines ();
 		StartCoroutine (StartTimer ());
 	}

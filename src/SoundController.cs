@@ -240,11 +240,12 @@ public class SoundController : MonoBehaviour
         {
             currentSoundSource = GetFreeOrOldesSoundSource();
             currentSoundSource.PlayTime = Time.time;
+            soundEffectSourcePool[soundEffectSourcePool.FindIndex(s => s.Id == currentSoundSource.Id)] = currentSoundSource;
         }
 
         // Keeps the pool ordered by last play time so index 0 is the least recently started source
-        // when every source is busy. SoundSource is a struct, so the updated PlayTime stays on a
-        // copy; the list entry keeps its creation time.
+        // when every source is busy. SoundSource is a struct, so the updated copy is written back
+        // to its list entry above.
         soundEffectSourcePool.Sort((a,b) => a.PlayTime.CompareTo(b.PlayTime));
         
         return currentSoundSource.Source;

@@ -101,6 +101,12 @@ public class TutorialController : MonoBehaviour
         FinishCurrentTutorialLevel(true);
     }
 
+    // The end panel's play button: the first match after the tutorial, against a bot.
+    public void ActionPlayFirstMatch()
+    {
+        GuiController.Instance.OpenWaitForNextMatchScreen(LevelController.Instance.GetLevelAtPos(1, LevelController.LevelDifficulty.Easy), true, true);
+    }
+
     #region private methods
 
     private IEnumerator AnimatePopusAndHandleLevel(bool noDelayAndPopup = false)

@@ -1,6 +1,8 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity.FB and its results): logs in as the local account that the settings name.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity.FB and its results): logs in as the local account that the settings name;
+// the session is kept in the data folder, as the SDK keeps its access token, so a later start is still logged in.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -50,8 +52,10 @@ namespace Facebook.Unity
 		public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
 			Debug.Log("[Facebook] Init");
+			IsLoggedIn = false;
 			FacebookAccount.Later(() =>
 			{
+				IsLoggedIn = File.Exists(FacebookAccount.SessionFile);
 				if (onInitComplete != null)
 				{
 					onInitComplete();
@@ -71,6 +75,7 @@ namespace Facebook.Unity
 			FacebookAccount.Later(() =>
 			{
 				IsLoggedIn = true;
+				File.WriteAllText(FacebookAccount.SessionFile, userId);
 				if (callback != null)
 				{
 					callback(new FacebookResult(null));
@@ -82,6 +87,7 @@ namespace Facebook.Unity
 		{
 			Debug.Log("[Facebook] LogOut");
 			IsLoggedIn = false;
+			File.Delete(FacebookAccount.SessionFile);
 		}
 
 		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)

@@ -12,6 +12,14 @@ internal static class FacebookAccount
 		get { return Setting("FB_USER_ID", "1000001"); }
 	}
 
+	/// <summary>
+	/// Where the session of a login is kept: a file in the data folder.
+	/// </summary>
+	public static string SessionFile
+	{
+		get { return System.IO.Path.Combine(Application.persistentDataPath, "FacebookSession.txt"); }
+	}
+
 	public static string UserName
 	{
 		get { return Setting("FB_USER_NAME", "Local Player"); }

@@ -352,9 +352,13 @@ namespace GameServer
 			return Reply(success);
 		}
 
+		/// <summary>
+		/// The balancing config. The setting GAME_SERVER_CONFIG may name a JSON file whose fields
+		/// replace these (e.g. a shopDiscountPackage with a special offer); it is read on each request.
+		/// </summary>
 		private static JsonObject Config()
 		{
-			return new JsonObject
+			JsonObject config = new JsonObject
 			{
 				["goldfeverTarget"] = 1000,
 				["adsMinSessionCount"] = 2,
@@ -365,9 +369,14 @@ namespace GameServer
 					["repeat"] = true,
 					["priorityList"] = new JsonArray("advert", "social", "inhouse")
 				},
-				["shopDiscountPackage"] = new JsonObject { ["special_offer"] = false },
+				["shopDiscountPackage"] = new JsonObject { ["low"] = "RebounceSpecial1", ["default"] = "RebounceSpecial3", ["special_offer"] = false },
 				["energyRecoveryTime"] = 1500
 			};
+			string file = Environment.GetEnvironmentVariable("GAME_SERVER_CONFIG");
+			if (!string.IsNullOrEmpty(file))
+				foreach (KeyValuePair<string, JsonNode> field in JsonNode.Parse(System.IO.File.ReadAllText(file)).AsObject())
+					config[field.Key] = field.Value == null ? null : field.Value.DeepClone();
+			return config;
 		}
 
 		#endregion

@@ -68,8 +68,8 @@ namespace UnityEngine.Purchasing
 	}
 
 	/// <summary>
-	/// There is no store to ask for prices: every product carries the price that the setting
-	/// IAP_PRICE gives ("amount currency", default "0.99 USD").
+	/// There is no store to ask for prices: a product carries the price that the setting
+	/// IAP_PRICE_{product id} gives, else IAP_PRICE ("amount currency", default "0.99 USD").
 	/// </summary>
 	public class ProductMetadata
 	{
@@ -77,9 +77,9 @@ namespace UnityEngine.Purchasing
 		public decimal localizedPrice { get; private set; }
 		public string isoCurrencyCode { get; private set; }
 
-		internal ProductMetadata()
+		internal ProductMetadata(string id)
 		{
-			string setting = Environment.GetEnvironmentVariable("IAP_PRICE");
+			string setting = Environment.GetEnvironmentVariable("IAP_PRICE_" + id) ?? Environment.GetEnvironmentVariable("IAP_PRICE");
 			string[] parts = (string.IsNullOrEmpty(setting) ? "0.99 USD" : setting).Trim().Split(' ');
 			decimal price;
 			decimal.TryParse(parts[0], NumberStyles.Number, CultureInfo.InvariantCulture, out price);
@@ -105,7 +105,7 @@ namespace UnityEngine.Purchasing
 		internal Product(ProductDefinition definition)
 		{
 			this.definition = definition;
-			metadata = new ProductMetadata();
+			metadata = new ProductMetadata(definition.id);
 			availableToPurchase = true;
 		}
 

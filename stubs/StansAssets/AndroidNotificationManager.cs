@@ -59,14 +59,17 @@ namespace SA
 		}
 
 		/// <summary>
-		/// The game was not opened from a notification: the answer is -1.
+		/// The id of the notification that the game was opened from: the setting
+		/// LAUNCH_NOTIFICATION_ID, else -1 (opened from its icon).
 		/// </summary>
 		public void LocadAppLaunchNotificationId()
 		{
-			Debug.Log("[AndroidNotification] LoadAppLaunchNotificationId");
+			int id;
+			if (!int.TryParse(Environment.GetEnvironmentVariable("LAUNCH_NOTIFICATION_ID"), out id)) id = -1;
+			Debug.Log("[AndroidNotification] LoadAppLaunchNotificationId " + id);
 			if (OnNotificationIdLoaded != null)
 			{
-				OnNotificationIdLoaded(-1);
+				OnNotificationIdLoaded(id);
 			}
 		}
 	}

@@ -1,4 +1,5 @@
-// Stand-in for Stan's Assets' push services (GoogleCloudMessageService, IOSNotificationController and their results): a made-up registration id, no messages.
+// Stand-in for Stan's Assets' push services (GoogleCloudMessageService, IOSNotificationController and their results): a made-up registration id;
+// the push that opened the game is the setting LAUNCH_PUSH_MESSAGE (none when unset).
 using System;
 using UnityEngine;
 
@@ -19,22 +20,25 @@ public class GoogleCloudMessageService : SA_Singleton<GoogleCloudMessageService>
 	public static event Action<string> ActionCouldMessageLoaded;
 	public static event Action<GP_GCM_RegistrationResult> ActionCMDRegistrationResult;
 
+	private string lastMessage = Environment.GetEnvironmentVariable("LAUNCH_PUSH_MESSAGE") ?? string.Empty;
+
 	public string registrationId { get; private set; }
 
 	/// <summary>
-	/// No push message ever arrives, so the last message is empty.
+	/// The last push message that opened the game, kept until RemoveLastMessageInfo.
 	/// </summary>
 	public void LoadLastMessage()
 	{
-		Debug.Log("[GoogleCloudMessage] LoadLastMessage");
+		Debug.Log("[GoogleCloudMessage] LoadLastMessage " + lastMessage);
 		if (ActionCouldMessageLoaded != null)
 		{
-			ActionCouldMessageLoaded(string.Empty);
+			ActionCouldMessageLoaded(lastMessage);
 		}
 	}
 
 	public void RemoveLastMessageInfo()
 	{
+		lastMessage = string.Empty;
 		Debug.Log("[GoogleCloudMessage] RemoveLastMessageInfo");
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 // Starts the game as the start does (the main scene through the example's SceneBuilder), against the stand-in game server
@@ -17,6 +18,11 @@ public sealed class GameRun : IDisposable
 		DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		PlayerLoop.Reset();
+		// A new start of the program begins with no handlers on the game's static events (the last run's destroyed
+		// components, e.g. BallController subscribing in Awake for the program's life, would still answer).
+		foreach (Type type in typeof(GameState).Assembly.GetTypes())
+			foreach (EventInfo e in type.GetEvents(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+				type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
 		SceneBuilder.Start();
 		PlayerLoop.Frame();
 	}

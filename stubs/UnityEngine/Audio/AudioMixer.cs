@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Audio.AudioMixer and AudioMixerGroup (hold the exposed parameters set; mix nothing).
+// Stand-in for Unity's UnityEngine.Audio.AudioMixer and AudioMixerGroup (hold the exposed parameters set, printing each; mix nothing).
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
@@ -10,6 +10,7 @@ namespace UnityEngine.Audio
 		public bool SetFloat(string name, float value)
 		{
 			parameters[name] = value;
+			Debug.Log("[AudioMixer] " + name + " " + value);
 			return true;
 		}
 

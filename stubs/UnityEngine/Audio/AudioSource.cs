@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (hold what is set; play nothing).
+// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (hold what is set; play nothing; a one-shot prints "[Audio] source: clip").
 namespace UnityEngine
 {
 	public class AudioClip : Object
@@ -33,6 +33,7 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip oneShot)
 		{
+			if (oneShot != null) Debug.Log("[Audio] " + name + ": " + oneShot.name);
 			if (oneShot != null && playingUntil != float.MaxValue)
 			{
 				playingUntil = Mathf.Max(playingUntil, Time.time + oneShot.length);

@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEngine.Application (an Android player; data under GAME_DATA_DIR) and UnityEngine.Debug (one line each to standard output).
 using System;
+using System.Buffers.Binary;
 using System.IO;
+using System.IO.Compression;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -46,7 +48,42 @@ namespace UnityEngine
 			return wasLoaded;
 		}
 
-		public static void CaptureScreenshot(string filename, int superSize = 0) { Debug.Log("[Screen] screenshot " + filename + " (nothing is drawn)"); }
+		// Nothing is drawn: writes a blank (black) PNG of the screen's size times superSize, under persistentDataPath as on a phone.
+		public static void CaptureScreenshot(string filename, int superSize = 0)
+		{
+			int width = Screen.width * Math.Max(superSize, 1), height = Screen.height * Math.Max(superSize, 1);
+			MemoryStream png = new MemoryStream();
+			png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
+			byte[] header = new byte[13];
+			BinaryPrimitives.WriteInt32BigEndian(header, width);
+			BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+			header[8] = 8; // 8-bit grey, no interlace
+			MemoryStream pixels = new MemoryStream();
+			using (ZLibStream zlib = new ZLibStream(pixels, CompressionLevel.Optimal, true))
+				zlib.Write(new byte[(width + 1) * height]); // each row: filter 0, then black pixels
+			WriteChunk(png, "IHDR", header);
+			WriteChunk(png, "IDAT", pixels.ToArray());
+			WriteChunk(png, "IEND", new byte[0]);
+			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), png.ToArray());
+			Debug.Log("[Screen] screenshot " + filename + " " + width + "x" + height + " (nothing is drawn)");
+		}
+
+		static void WriteChunk(Stream png, string type, byte[] data)
+		{
+			byte[] chunk = new byte[data.Length + 12];
+			BinaryPrimitives.WriteInt32BigEndian(chunk, data.Length);
+			System.Text.Encoding.ASCII.GetBytes(type).CopyTo(chunk, 4);
+			data.CopyTo(chunk, 8);
+			uint crc = 0xFFFFFFFF;
+			for (int i = 4; i < chunk.Length - 4; i++)
+			{
+				crc ^= chunk[i];
+				for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (0u - (crc & 1)));
+			}
+			BinaryPrimitives.WriteUInt32BigEndian(chunk.AsSpan(chunk.Length - 4), ~crc);
+			png.Write(chunk);
+		}
+
 		public static void OpenURL(string url) { Debug.Log("[Application] OpenURL " + url); }
 		public static void Quit() { PlayerLoop.Quit(); }
 	}

@@ -1,4 +1,5 @@
 // Stand-in for Unity's UnityEngine.UI.Graphic, MaskableGraphic, Text and Image (hold their values; draw nothing).
+// A Text prints each new text it is given, as the player would read it: "[Text] parent/object: text".
 namespace UnityEngine.UI
 {
 	[RequireComponent(typeof(RectTransform))]
@@ -18,7 +19,18 @@ namespace UnityEngine.UI
 
 	public class Text : MaskableGraphic
 	{
-		public string text = "";
+		private string shown = "";
+
+		public string text
+		{
+			get { return shown; }
+			set
+			{
+				if (!string.IsNullOrEmpty(value) && value != shown)
+					Debug.Log("[Text] " + (transform.parent != null ? transform.parent.name + "/" : "") + name + ": " + value);
+				shown = value;
+			}
+		}
 	}
 
 	public class Image : MaskableGraphic
