@@ -1,4 +1,5 @@
-// Stand-in for the Adjust SDK (com.adjust.sdk.Adjust, AdjustConfig, AdjustEvent, AdjustAttribution): prints the start and each tracked event; no attribution arrives.
+// Stand-in for the Adjust SDK (com.adjust.sdk.Adjust, AdjustConfig, AdjustEvent, AdjustAttribution): prints the start and each tracked event;
+// no tracker link led to this install, so its attribution is the organic one.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -63,13 +64,17 @@ namespace com.adjust.sdk
 	}
 
 	/// <summary>
-	/// There is no tracker behind the install, so the attribution delegate is never called.
+	/// No tracker link was clicked before the install, so start attributes it to the network "Organic" without a click label.
 	/// </summary>
 	public static class Adjust
 	{
 		public static void start(AdjustConfig adjustConfig)
 		{
-			Debug.Log("[Adjust] start " + adjustConfig.appToken + " " + adjustConfig.environment);
+			Debug.Log("[Adjust] start " + adjustConfig.appToken + " " + adjustConfig.environment + ": attribution Organic");
+			if (adjustConfig.attributionChanged != null)
+			{
+				adjustConfig.attributionChanged(new AdjustAttribution { network = "Organic" });
+			}
 		}
 
 		public static void trackEvent(AdjustEvent adjustEvent)

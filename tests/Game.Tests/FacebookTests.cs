@@ -6,7 +6,7 @@ using Xunit;
 
 public class FacebookTests
 {
-	// A player past the tutorial (its flag in the data folder), logged in to Facebook as the settings name.
+	// A new install of a player past the tutorial (its flag in the data folder), with the local Facebook account of the settings.
 	internal static GameRun MenuRun(string facebookId, string friends = "", string prefs = "")
 	{
 		Environment.SetEnvironmentVariable("FB_USER_ID", facebookId);
