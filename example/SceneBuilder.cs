@@ -150,7 +150,8 @@ public static class SceneBuilder
 	}
 
 	// A scene object that the field names (by its name or as the one object of its type), else a blank placeholder of its own:
-	// "name" a scene object, {"prefab": [components], "layer": name} a prefab, {"components": [...]} a placeholder holding them.
+	// "name" a scene object, {"prefab": [components], "layer": name, "children": {name: [components]}} a prefab,
+	// {"components": [...]} a placeholder holding them.
 	static object Reference(Type type, string name, Component owner, JSONObject value)
 	{
 		string wanted = value != null && value.IsString ? value.str : name;
@@ -159,7 +160,14 @@ public static class SceneBuilder
 			GameObject prefab = GameObject.CreateAsset(name);
 			if (value.HasField("layer")) prefab.layer = LayerMask.NameToLayer(value.GetField("layer").str);
 			foreach (JSONObject component in value.GetField("prefab").list) prefab.AddComponent(FindType(component.str));
-			foreach (Component component in prefab.GetComponents<Component>())
+			if (value.HasField("children"))
+				foreach (string child in value.GetField("children").keys)
+				{
+					GameObject part = new GameObject(child);
+					part.transform.SetParent(prefab.transform, false);
+					foreach (JSONObject component in value.GetField("children").GetField(child).list) part.AddComponent(FindType(component.str));
+				}
+			foreach (Component component in prefab.GetComponentsInChildren<Component>(true))
 				if (!(component is Transform)) SetFields(component, value.GetField(component.GetType().Name));
 			return type == typeof(GameObject) ? prefab : (object)prefab.GetComponent(type);
 		}

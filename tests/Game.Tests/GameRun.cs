@@ -23,6 +23,8 @@ public sealed class GameRun : IDisposable
 		foreach (Type type in typeof(GameState).Assembly.GetTypes())
 			foreach (EventInfo e in type.GetEvents(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
 				type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
+		// and with the random numbers a new start of the stand-in engine begins with.
+		UnityEngine.Random.InitState(0);
 		SceneBuilder.Start();
 		PlayerLoop.Frame();
 	}

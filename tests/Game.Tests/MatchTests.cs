@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 public class MatchTests
 {
 	// A new player past the tutorial, started again: the main menu, with the first level preloaded.
-	static GameRun ReturningPlayer()
+	internal static GameRun ReturningPlayer()
 	{
 		string dataDir;
 		using (GameRun run = new GameRun())
@@ -24,7 +24,7 @@ public class MatchTests
 	}
 
 	// Taps a start of a match and waits for the play room; returns the match that opened.
-	static MultiplayerMatch StartMatch(GameRun run, string tap = "MainMenuScreen.ActionOnPlayQuickMatch")
+	internal static MultiplayerMatch StartMatch(GameRun run, string tap = "MainMenuScreen.ActionOnPlayQuickMatch")
 	{
 		MultiplayerMatch opened = null;
 		ServerCommunicationController.OnOpenMatchFound += match => opened = match;
@@ -35,7 +35,7 @@ public class MatchTests
 		return opened;
 	}
 
-	static void Drag(GameRun run, float length)
+	internal static void Drag(GameRun run, float length)
 	{
 		Input.SetMousePosition(new Vector3(100f, 100f, 0f));
 		Input.SetMouseButton(0, true);
@@ -47,7 +47,7 @@ public class MatchTests
 	}
 
 	// Builds the level room of the started round once its level has loaded, and waits for the level to start.
-	static LevelRoom RoundStarted(GameRun run)
+	internal static LevelRoom RoundStarted(GameRun run)
 	{
 		run.Wait(1f);
 		LevelRoom room = new LevelRoom();
@@ -56,7 +56,7 @@ public class MatchTests
 	}
 
 	// One shot, the ball in the win box, the box animation.
-	static void Score(GameRun run, LevelRoom room)
+	internal static void Score(GameRun run, LevelRoom room)
 	{
 		Drag(run, 150f);
 		Assert.Single(GameController.Instance.CurrentTries);
@@ -64,9 +64,9 @@ public class MatchTests
 		run.Wait(4.5f);
 	}
 
-	static void PlayRound(GameRun run) { Score(run, RoundStarted(run)); }
+	internal static void PlayRound(GameRun run) { Score(run, RoundStarted(run)); }
 
-	static List<MultiplayerMatch> ServerMatches(GameRun run)
+	internal static List<MultiplayerMatch> ServerMatches(GameRun run)
 	{
 		List<MultiplayerMatch> listed = null;
 		ServerCommunicationController.OnMatchListReceived += matches => listed = matches;

@@ -150,7 +150,8 @@ namespace UnityEngine
 			foreach (Coroutine c in coroutines.ToArray())
 			{
 				if (c.done || c.owner.destroyed) { c.done = true; coroutines.Remove(c); continue; }
-				if (c.yieldFrame >= Time.frameCount && !c.waitEndOfFrame) continue;
+				// A WaitForFixedUpdate resumes after the next physics step, which may come in the same frame (as Unity runs it).
+				if (c.yieldFrame >= Time.frameCount && !c.waitEndOfFrame && !c.waitFixed) continue;
 				if (phase(c) && c.Ready()) c.Step();
 				if (c.done) coroutines.Remove(c);
 			}

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Rigidbody (holds its state; a force changes the velocity at once, nothing is simulated).
+// Stand-in for Unity's UnityEngine.Rigidbody (holds its state; a force changes the velocity at once, nothing is simulated;
+// each force that acts prints one line with the game time, as a throw is all a run can show of the physics).
 namespace UnityEngine
 {
 	public enum ForceMode
@@ -28,6 +29,7 @@ namespace UnityEngine
 			{
 				return;
 			}
+			Debug.Log("[Rigidbody] " + name + ": force " + force + " at " + Time.time.ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "s");
 			switch (mode)
 			{
 				case ForceMode.Force:
