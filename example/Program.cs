@@ -1,6 +1,6 @@
 // The start: loads the main scene as Unity does at launch, then reads taps and time on standard input, one a line:
-// "ComponentType.Method [args]" calls that public method on the live component, "show Screen/Panel" shows a panel of the main UI
-// as a button does, "wait SECONDS" runs frames, "quit" ends.
+// "ComponentType.Method [args]" calls that public method on the live component ("ComponentType@object.Method" on the one on
+// that object), "show Screen/Panel" shows a panel of the main UI as a button does, "wait SECONDS" runs frames, "quit" ends; lines starting with # are skipped.
 using System;
 using System.Globalization;
 using System.Linq;

@@ -55,13 +55,6 @@ namespace GameServer
 			get { return "http://127.0.0.1:" + Port + "/"; }
 		}
 
-		/// <summary>Matches per game/list page.</summary>
-		public int PageSize
-		{
-			get { return api.PageSize; }
-			set { api.PageSize = value; }
-		}
-
 		public static Server Start(int port)
 		{
 			Server server = new Server();
@@ -73,11 +66,6 @@ namespace GameServer
 			server.thread.Name = "GameServer";
 			server.thread.Start();
 			return server;
-		}
-
-		public static Server Start()
-		{
-			return Start(0);
 		}
 
 		public void Stop()

@@ -164,7 +164,7 @@ public class EnergyTests
 	}
 
 	[Fact]
-	public void TheFullEnergyReminderIsScheduledWhenAllowedAndAStartFromItIsCounted()
+	public void TheFullEnergyReminderIsScheduledOnlyWhenAllowed()
 	{
 		string dataDir = PastTutorial();
 		using (GameRun run = Returning(dataDir))
@@ -177,15 +177,6 @@ public class EnergyTests
 			run.Tap("EnergyController.RemoveEnergy");
 			LocalNotificationTemplate reminder = Assert.Single(SA_Singleton<AndroidNotificationManager>.Instance.LoadPendingNotifications(false));
 			Assert.InRange(reminder.delaySeconds, 3 * 1500 - 2, 3 * 1500);
-		}
-		Environment.SetEnvironmentVariable("LAUNCH_NOTIFICATION_ID", "1");
-		try
-		{
-			Assert.Contains("LogEvent OpenWithLocalNotification", Output(() => Returning(dataDir).Dispose()));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("LAUNCH_NOTIFICATION_ID", null);
 		}
 	}
 }

@@ -25,6 +25,7 @@ public sealed class GameRun : IDisposable
 				type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
 		// and with the random numbers a new start of the stand-in engine begins with.
 		UnityEngine.Random.InitState(0);
+		UnityEngine.Purchasing.StandardPurchasingModule.TestAnswerPaidOnce = false;
 		SceneBuilder.Start();
 		PlayerLoop.Frame();
 	}

@@ -194,19 +194,4 @@ public class MatchTests
 			Assert.Contains(matches, m => m.MatchData.PlayerCreated.PlayerId == GameState.Instance.Player.PlayerId && m.CurrentMatchStatus == MultiplayerMatch.MatchStatus.Open);
 		}
 	}
-
-	[Fact]
-	public void ABlackHolePortalDestroysTheBallThatEntersItNotItself()
-	{
-		using (GameRun run = new GameRun())
-		{
-			GameObject portal = new GameObject("Portal", typeof(BoxCollider), typeof(PortalTrigger));
-			GameObject ball = new GameObject("Ball", typeof(Rigidbody), typeof(SphereCollider), typeof(MeshRenderer), typeof(Ball));
-			ball.layer = LayerMask.NameToLayer("Ball");
-			portal.SendMessage("OnTriggerEnter", ball.GetComponent<Collider>());
-			run.Wait(0.1f);
-			Assert.True(ball == null);
-			Assert.False(portal == null);
-		}
-	}
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 
 		public static bool isEditor { get { return false; } }
 		public static bool isWebPlayer { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int targetFrameRate = -1;
@@ -84,7 +83,6 @@ namespace UnityEngine
 			png.Write(chunk);
 		}
 
-		public static void OpenURL(string url) { Debug.Log("[Application] OpenURL " + url); }
 		public static void Quit() { PlayerLoop.Quit(); }
 	}
 

@@ -17,7 +17,6 @@ namespace UnityEngine
 		public Transform transform { get { return owner.transform; } }
 		public override string name { get { return owner != null ? owner.name : base.name; } set { if (owner != null) owner.name = value; else base.name = value; } }
 		public string tag { get { return owner.tag; } set { owner.tag = value; } }
-		public bool CompareTag(string tag) { return owner.tag == tag; }
 
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
@@ -29,7 +28,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -96,7 +94,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public bool useGUILayout;
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{

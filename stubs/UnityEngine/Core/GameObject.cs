@@ -56,9 +56,7 @@ namespace UnityEngine
 			}
 		}
 		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(transform.root.gameObject.sceneName); } }
-		public bool isStatic;
 
-		public bool CompareTag(string otherTag) { return tag == otherTag; }
 
 		public void SetActive(bool value)
 		{
@@ -167,13 +165,6 @@ namespace UnityEngine
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver on " + name);
 		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform child in transformValue.children.ToArray())
-				if (child.gameObject.activeInHierarchy) child.gameObject.BroadcastMessage(methodName, value, options);
-		}
-
 		public static GameObject Find(string name)
 		{
 			if (name.Contains("/"))
@@ -187,6 +178,5 @@ namespace UnityEngine
 		}
 		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { return Live.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Live.Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
 	}
 }

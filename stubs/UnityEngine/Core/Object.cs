@@ -18,7 +18,6 @@ namespace UnityEngine
 		public virtual string name { get { return objectName; } set { objectName = value; } }
 		public HideFlags hideFlags;
 
-		public int GetInstanceID() { return instanceId; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && destroyed); }
 		public override int GetHashCode() { return instanceId; }

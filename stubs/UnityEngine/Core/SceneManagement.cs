@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
 		public string name { get { return sceneName; } }
 		public bool isLoaded { get { return sceneName != null && SceneManager.loaded.Contains(sceneName); } }
 		public bool IsValid() { return isLoaded; }
-		public int buildIndex { get { return 0; } }
 	}
 
 	public static class SceneManager
@@ -31,17 +30,11 @@ namespace UnityEngine.SceneManagement
 		// Not Unity's: the start registers the code that builds a scene under its name.
 		public static void RegisterSceneBuilder(string name, Action build) { builders[name] = build; }
 
-		public static int sceneCount { get { return loaded.Count; } }
 		public static Scene GetActiveScene() { return new Scene(loaded.FirstOrDefault()); }
 		public static Scene GetSceneByName(string name) { return new Scene(loaded.Contains(name) ? name : null); }
 
 		public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
 		public static void LoadScene(string name, LoadSceneMode mode) { PlayerLoop.Defer(() => LoadNow(name, mode)); }
-		public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single)
-		{
-			LoadScene(name, mode);
-			return new AsyncOperation();
-		}
 
 		// Loads at once; the start uses it for the first scene, later loads happen at the next frame as in Unity.
 		public static void LoadNow(string name, LoadSceneMode mode)
@@ -59,7 +52,6 @@ namespace UnityEngine.SceneManagement
 			{
 				CreatingScene = loaded.First();
 			}
-			Time.LevelLoaded();
 			sceneLoaded?.Invoke(new Scene(name), mode);
 		}
 
@@ -86,6 +78,5 @@ namespace UnityEngine
 	{
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1f; } }
-		public bool allowSceneActivation = true;
 	}
 }

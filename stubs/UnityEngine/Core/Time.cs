@@ -8,12 +8,10 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
 		public static float fixedTime { get; private set; }
 		public static float fixedDeltaTime = 0.02f;
 		public static float timeScale = 1f;
 		public static int frameCount { get; private set; }
-		static float levelLoadTime;
 
 		internal static void Advance(float step)
 		{
@@ -25,6 +23,5 @@ namespace UnityEngine
 		}
 
 		internal static void StepFixed() { fixedTime += fixedDeltaTime; }
-		internal static void LevelLoaded() { levelLoadTime = time; }
 	}
 }
