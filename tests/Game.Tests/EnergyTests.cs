@@ -10,20 +10,6 @@ using Xunit;
 
 public class EnergyTests
 {
-	// A new install taken through the tutorial; a GameRun on its folder is a returning player.
-	internal static string PastTutorial()
-	{
-		using (GameRun run = new GameRun())
-		{
-			run.Wait(3f);
-			run.Tap("TutorialController.ActionSkipTutorialStep");
-			run.Wait(2f);
-			run.Tap("TutorialController.ActionSkipTutorialStep");
-			run.Wait(2f);
-			return run.DataDir;
-		}
-	}
-
 	// A returning player on the main menu, logged in and with the server config read. IAPController keeps
 	// the store it set up in a static, once per app process: it is cleared so this start sets it up anew.
 	internal static GameRun Returning(string dataDir)
@@ -32,17 +18,6 @@ public class EnergyTests
 		GameRun run = new GameRun(dataDir);
 		run.Wait(3f);
 		return run;
-	}
-
-	// Runs the action with the standard output (where the stand-ins print each call) captured.
-	internal static string Output(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try { action(); }
-		finally { Console.SetOut(console); }
-		return output.ToString();
 	}
 
 	// Sets the stand-in server's config (its setting GAME_SERVER_CONFIG names a JSON file) until disposed.
@@ -67,7 +42,7 @@ public class EnergyTests
 	public void SpentSlotsOpenTheGameBreakerAndComeBackOnePerConfiguredRecoveryTime()
 	{
 		using (new ServerConfig("{\"energyRecoveryTime\": 60}"))
-		using (GameRun run = Returning(PastTutorial()))
+		using (GameRun run = Returning(GameRun.PastTutorial()))
 		{
 			for (int i = 0; i < 3; i++)
 				run.Tap("EnergyController.RemoveEnergy");
@@ -92,7 +67,7 @@ public class EnergyTests
 	[InlineData(30, 0, 70)] // no whole slot: the 100 s left at the save, less the time away
 	public void SlotsComeBackAcrossARestart(int secondsAway, int slots, int secondsToNextSlot)
 	{
-		string dataDir = PastTutorial();
+		string dataDir = GameRun.PastTutorial();
 		PlayerPrefs.SetString("energy_system", "{\"energy_max_slots\":3,\"energy_active_slots\":0,\"energy_last_recovered_duration\":100,\"energy_last_save_time\":\""
 			+ DateTime.Now.AddSeconds(-secondsAway).Ticks + "\"}");
 		PlayerPrefs.Save();
@@ -112,7 +87,7 @@ public class EnergyTests
 	[InlineData("EnergyController.SetEnergyRecoverReward SuccessfulInvite True", 1f, 3)]
 	public void EachRewardGivesItsEnergy(string tap, float wait, int slots)
 	{
-		using (GameRun run = Returning(PastTutorial()))
+		using (GameRun run = Returning(GameRun.PastTutorial()))
 		{
 			for (int i = 0; i < 3; i++)
 				run.Tap("EnergyController.RemoveEnergy");
@@ -128,7 +103,7 @@ public class EnergyTests
 	[InlineData(2, 1, 0)] // the other player won: its energy is only shown on its side
 	public void TheWinnersEnergyOnTheResultScreenFliesToThePlayersBar(int playerTries, int otherTries, int slotsGained)
 	{
-		using (GameRun run = Returning(PastTutorial()))
+		using (GameRun run = Returning(GameRun.PastTutorial()))
 		{
 			run.Tap("EnergyController.RemoveEnergy");
 			PlayerPackage other = new PlayerPackage();
@@ -146,7 +121,7 @@ public class EnergyTests
 	[Fact]
 	public void AProPlayerNeverRunsOutOfEnergyAndSeesNoEnergyBar()
 	{
-		string dataDir = PastTutorial();
+		string dataDir = GameRun.PastTutorial();
 		using (GameRun run = Returning(dataDir))
 		{
 			run.Tap("EnergyBar.ActionOnEnergyBarClicked");
@@ -166,7 +141,7 @@ public class EnergyTests
 	[Fact]
 	public void TheFullEnergyReminderIsScheduledOnlyWhenAllowed()
 	{
-		string dataDir = PastTutorial();
+		string dataDir = GameRun.PastTutorial();
 		using (GameRun run = Returning(dataDir))
 		{
 			run.Tap("EnergyController.RemoveEnergy");

@@ -78,17 +78,7 @@ public class FacebookTests
 	internal static void PlayRound(GameRun run)
 	{
 		for (int i = 0; i < 50 && GameState.Instance.CurrentGameScreen != GameState.GameScreen.PlayRoom; i++) run.Wait(0.1f);
-		run.Wait(1f);
-		LevelRoom room = new LevelRoom();
-		run.Wait(5f);
-		Input.SetMousePosition(new Vector3(100f, 100f, 0f));
-		Input.SetMouseButton(0, true);
-		run.Wait(0.1f);
-		Input.SetMousePosition(new Vector3(100f, 250f, 0f));
-		run.Wait(0.1f);
-		Input.SetMouseButton(0, false);
-		run.Wait(0.1f);
-		room.Hit(UnityEngine.Object.FindObjectOfType<Ball>().gameObject);
+		MatchTests.PlayRound(run);
 		for (int i = 0; i < 100 && GameState.Instance.CurrentGameScreen != GameState.GameScreen.Result; i++) run.Wait(0.1f);
 		Assert.Equal(GameState.GameScreen.Result, GameState.Instance.CurrentGameScreen);
 	}

@@ -30,6 +30,31 @@ public sealed class GameRun : IDisposable
 		PlayerLoop.Frame();
 	}
 
+	// A new install taken through the tutorial; a GameRun on its folder is a returning player.
+	public static string PastTutorial()
+	{
+		using (GameRun run = new GameRun())
+		{
+			run.Wait(3f);
+			run.Tap("TutorialController.ActionSkipTutorialStep");
+			run.Wait(2f);
+			run.Tap("TutorialController.ActionSkipTutorialStep");
+			run.Wait(2f);
+			return run.DataDir;
+		}
+	}
+
+	// Runs the action with the standard output (where the game and the stand-ins print) captured.
+	public static string Output(Action action)
+	{
+		TextWriter console = Console.Out;
+		StringWriter output = new StringWriter();
+		Console.SetOut(output);
+		try { action(); }
+		finally { Console.SetOut(console); }
+		return output.ToString();
+	}
+
 	public void Wait(float seconds) { PlayerLoop.Run(seconds); }
 
 	public void Tap(string command) { Program.Run(command); }

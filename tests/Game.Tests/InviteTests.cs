@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -10,27 +9,20 @@ public class InviteTests
 	[Fact]
 	public void ShareLinkIsShortenedByEitherServiceSharedAndGivesAnEnergySlot()
 	{
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
 		using (GameRun run = FacebookTests.MenuRun("8881"))
 		{
 			List<string> links = new List<string>();
 			LinkShorter.OnRequestedShortUrlArrived += (url, from) => links.Add(url);
 			EnergyController.Instance.RemoveEnergy();
-			Console.SetOut(output);
-			try
+			string output = GameRun.Output(() =>
 			{
 				run.Tap("NativeSharePopup.ActionOnNativeShareClicked");
 				BalancingController.Instance.ShortenerService = UrlShortener.Bitly;
 				run.Tap("NativeSharePopup.ActionOnNativeShareClicked");
 				run.Wait(0.1f);
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
+			});
 			Assert.Equal(2, links.Count);
-			Assert.All(links, url => Assert.Contains("StartShareIntent (any app): Can you beat me? Try this level: " + url, output.ToString()));
+			Assert.All(links, url => Assert.Contains("StartShareIntent (any app): Can you beat me? Try this level: " + url, output));
 			// The short link leads to the tracker link labelled with the player's id and name.
 			System.Net.Http.HttpClient web = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false });
 			string label = WWW.UnEscapeURL(web.GetAsync(links[1]).Result.Headers.Location.Query);

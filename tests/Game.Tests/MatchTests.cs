@@ -8,17 +8,7 @@ public class MatchTests
 	// A new player past the tutorial, started again: the main menu, with the first level preloaded.
 	internal static GameRun ReturningPlayer()
 	{
-		string dataDir;
-		using (GameRun run = new GameRun())
-		{
-			run.Wait(3f);
-			run.Tap("TutorialController.ActionSkipTutorialStep");
-			run.Wait(1f);
-			run.Tap("TutorialController.ActionSkipTutorialStep");
-			run.Wait(3f);
-			dataDir = run.DataDir;
-		}
-		GameRun again = new GameRun(dataDir);
+		GameRun again = new GameRun(GameRun.PastTutorial());
 		again.Wait(3f);
 		return again;
 	}

@@ -9,12 +9,12 @@ public class ProVersionTests
 	[Fact]
 	public void AnUnpaidPurchaseReachesTheStoreAndLeavesThePlayerWithoutPro()
 	{
-		using (GameRun run = EnergyTests.Returning(EnergyTests.PastTutorial()))
+		using (GameRun run = EnergyTests.Returning(GameRun.PastTutorial()))
 		{
 			for (int i = 0; i < 3; i++)
 				run.Tap("EnergyController.RemoveEnergy");
 			run.Tap("EnergyBar.ActionOnEnergyBarClicked");
-			string output = EnergyTests.Output(() => run.Tap("GameBreakerScreen.ActionOnInAppButtonClicked"));
+			string output = GameRun.Output(() => run.Tap("GameBreakerScreen.ActionOnInAppButtonClicked"));
 			Assert.Contains("InitiatePurchase rebounce.special.3", output);
 			Assert.Contains("OnPurchaseFailed", output);
 			Assert.False(IAPController.Instance.PlayerHasProVersion);
@@ -32,7 +32,7 @@ public class ProVersionTests
 	[InlineData("PopupController.ShowLevelOverviewRebounceProTeaserPopup 2", "LevelOverviewRebounceProTeaserPopup.ActionOnInAppClicked")]
 	public void APaidPurchaseMakesThePlayerProOpensEveryCategoryAndThanksOnce(string open, string buy)
 	{
-		using (GameRun run = EnergyTests.Returning(EnergyTests.PastTutorial()))
+		using (GameRun run = EnergyTests.Returning(GameRun.PastTutorial()))
 		{
 			run.Tap(open);
 			StandardPurchasingModule.TestAnswerPaidOnce = true;
@@ -62,7 +62,7 @@ public class ProVersionTests
 		try
 		{
 			using (new EnergyTests.ServerConfig(config))
-			using (GameRun run = EnergyTests.Returning(EnergyTests.PastTutorial()))
+			using (GameRun run = EnergyTests.Returning(GameRun.PastTutorial()))
 			{
 				BalancingController balancing = BalancingController.Instance;
 				Assert.Equal(3, balancing.AdsMinSessionCount);
@@ -83,7 +83,7 @@ public class ProVersionTests
 				string before = countdown.text;
 				run.Wait(2f);
 				Assert.NotEqual(before, countdown.text);
-				Assert.Contains("InitiatePurchase rebounce.special.2", EnergyTests.Output(() => run.Tap("LevelOverviewScreen.ActionOnInAppButtonClicked")));
+				Assert.Contains("InitiatePurchase rebounce.special.2", GameRun.Output(() => run.Tap("LevelOverviewScreen.ActionOnInAppButtonClicked")));
 			}
 		}
 		finally

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -10,23 +9,7 @@ public class SettingsTests
 	// What the game prints (its own lines and the stand-in server's) while the taps run.
 	static string Output(GameRun run, params string[] taps)
 	{
-		return Output(() => { foreach (string tap in taps) run.Tap(tap); });
-	}
-
-	static string Output(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try
-		{
-			action();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		return output.ToString();
+		return GameRun.Output(() => { foreach (string tap in taps) run.Tap(tap); });
 	}
 
 	[Fact]
@@ -94,7 +77,7 @@ public class SettingsTests
 		Environment.SetEnvironmentVariable("LAUNCH_NOTIFICATION_ID", "3");
 		try
 		{
-			string output = Output(() => new GameRun(LevelTests.ReturningPlayer(0)).Dispose());
+			string output = GameRun.Output(() => new GameRun(LevelTests.ReturningPlayer(0)).Dispose());
 			Assert.Equal(3, output.Split("trackEvent ADJUST_EVENT_TOKEN" + Environment.NewLine).Length);
 			Assert.Contains("LogEvent OpenWithRemoteNotification", output);
 			Assert.Contains("LogEvent OpenWithLocalNotification", output);
@@ -145,7 +128,7 @@ public class SettingsTests
 			run.Tap("MainMenuScreen.OnOpenSettingsScreen");
 			run.Tap("GuiController.OpenMainMenuScreen");
 			Assert.Single(Output(run, "wait 5").Split('\n'), line => line.StartsWith("[Flurry]") && line.Contains("LogEvent "));
-			Assert.Contains("[Flurry] LogEvent CancelApp", Output(() => PlayerLoop.Pause(true)));
+			Assert.Contains("[Flurry] LogEvent CancelApp", GameRun.Output(() => PlayerLoop.Pause(true)));
 		}
 	}
 

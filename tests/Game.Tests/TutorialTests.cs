@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -66,31 +65,23 @@ public class TutorialTests
 		using (GameRun run = new GameRun())
 		{
 			PlayerPrefs.SetString("CurrentNetworkGroup", "goldfever");
-			StringWriter output = new StringWriter();
-			TextWriter console = Console.Out;
-			try
+			string output = "";
+			for (int level = 1; level <= 2; level++)
 			{
-				for (int level = 1; level <= 2; level++)
-				{
-					run.Wait(1.2f);
-					LevelRoom room = new LevelRoom();
-					run.Wait(2.5f);
-					room.Hit(LevelPartsTests.Throw(run).gameObject);
-					if (level == 2) Console.SetOut(output);
-					run.Wait(4.2f);
-					Assert.True(TutorialController.Instance.IsTutorialWasShown());
-					Object.Destroy(room.Root);
-				}
-				run.Wait(3f);
+				run.Wait(1.2f);
+				LevelRoom room = new LevelRoom();
+				run.Wait(2.5f);
+				room.Hit(LevelPartsTests.Throw(run).gameObject);
+				string waited = GameRun.Output(() => run.Wait(4.2f));
+				if (level == 2) output = waited;
+				Assert.True(TutorialController.Instance.IsTutorialWasShown());
+				Object.Destroy(room.Root);
 			}
-			finally
-			{
-				Console.SetOut(console);
-			}
+			output += GameRun.Output(() => run.Wait(3f));
 			Assert.False(Loaded("Level_Tutorial_02"));
 			Assert.NotNull(GameObject.Find("TutorialEndPanel"));
 			Assert.Equal(50, GameState.Instance.Player.PlayerScore);
-			Assert.Contains("[Ads] ShowInterstitialAd", output.ToString());
+			Assert.Contains("[Ads] ShowInterstitialAd", output);
 		}
 	}
 }
