@@ -94,7 +94,6 @@ namespace UnityEngine
 			return true;
 		}
 
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (!gameObject.activeInHierarchy)

@@ -57,7 +57,6 @@ namespace UnityEngine
 		}
 		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(transform.root.gameObject.sceneName); } }
 
-
 		public void SetActive(bool value)
 		{
 			if (value == activeSelfValue) return;

@@ -79,7 +79,6 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
-
 		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
