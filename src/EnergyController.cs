@@ -255,12 +255,19 @@ public class EnergyController : MonoBehaviour {
 
 	void OnEnable(){
 		FacebookController.OnFacebookLoginCompleted += HandleOnFacebookLoginCompleted;
-		GameController.OnInvestOneEnergy += RemoveEnergy;
+		GameController.OnInvestOneEnergy += HandleOnInvestOneEnergy;
 	}
 
 	void OnDisable(){
 		FacebookController.OnFacebookLoginCompleted -= HandleOnFacebookLoginCompleted;
-		GameController.OnInvestOneEnergy -= RemoveEnergy;
+		GameController.OnInvestOneEnergy -= HandleOnInvestOneEnergy;
+	}
+
+	// A round costs a slot only while the energy system is in use (not for pro players).
+	void HandleOnInvestOneEnergy(){
+		if (useEnergySystem){
+			RemoveEnergy();
+		}
 	}
 
 	void Update(){

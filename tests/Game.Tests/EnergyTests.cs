@@ -139,6 +139,23 @@ public class EnergyTests
 	}
 
 	[Fact]
+	public void AProPlayersRoundSpendsNoSlotAndSchedulesNoReminder()
+	{
+		using (GameRun run = Returning(GameRun.PastTutorial()))
+		{
+			run.Tap("GuiController.OpenAllowNotificationScreen True");
+			run.Tap("AllowNotificationScreen.ActionOnYesClick");
+			run.Tap("EnergyBar.ActionOnEnergyBarClicked");
+			StandardPurchasingModule.TestAnswerPaidOnce = true;
+			run.Tap("GameBreakerScreen.ActionOnInAppButtonClicked");
+			run.Tap("InAppPurchaseFeedbackScreen.ActionOnOkClick");
+			LevelTests.PlayRound(run);
+			Assert.Equal(3, EnergyController.Instance.GetActiveEnergySlots());
+			Assert.Empty(SA_Singleton<AndroidNotificationManager>.Instance.LoadPendingNotifications(false));
+		}
+	}
+
+	[Fact]
 	public void TheFullEnergyReminderIsScheduledOnlyWhenAllowed()
 	{
 		string dataDir = GameRun.PastTutorial();

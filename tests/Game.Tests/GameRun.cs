@@ -23,8 +23,9 @@ public sealed class GameRun : IDisposable
 		foreach (Type type in typeof(GameState).Assembly.GetTypes())
 			foreach (EventInfo e in type.GetEvents(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
 				type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
-		// and with the random numbers a new start of the stand-in engine begins with.
+		// and with the random numbers a new start of the stand-in engine begins with, and notifications not yet allowed.
 		UnityEngine.Random.InitState(0);
+		LocalNotificationController.EnableNotification = false;
 		UnityEngine.Purchasing.StandardPurchasingModule.TestAnswerPaidOnce = false;
 		SceneBuilder.Start();
 		PlayerLoop.Frame();

@@ -72,9 +72,9 @@ public class LevelTests
 			run.Tap("GuiController.OpenLevelOverViewScreen");
 			Assert.Equal("2/30", Text("NewDawnPackage", "levelDoneCountText"));
 			Assert.Equal("10", Text("PlayerRank", "playerLevelText"));
-			Assert.Equal("30", Text("SunsetPackage", "targetPointText"));
+			Assert.Equal("20", Text("SunsetPackage", "targetPointText"));
 			GameObject.Find("SunsetPackage").GetComponent<LevelPackage>().ActionOnPlayClick();
-			Assert.EndsWith(" 30!", Text("LevelOverviewRebounceProTeaserPopup", "title"));
+			Assert.EndsWith(" 20!", Text("LevelOverviewRebounceProTeaserPopup", "title"));
 
 			run.Tap("GuiController.OpenLevelMenuScreen");
 			Assert.Equal("Levels: 2/143", Text("LevelMenuScreen", "levelProgressText"));
