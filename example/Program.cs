@@ -1,6 +1,8 @@
 // The start: loads the main scene as Unity does at launch, then reads taps and time on standard input, one a line:
 // "ComponentType.Method [args]" calls that public method on the live component ("ComponentType@object.Method" on the one on
-// that object), "show Screen/Panel" shows a panel of the main UI as a button does, "wait SECONDS" runs frames, "quit" ends; lines starting with # are skipped.
+// that object; where the method's last parameter is a string, the rest of the line, possibly empty, is that one argument), "show Screen/Panel"
+// shows a panel of the main UI as a button does, "pause" / "resume" leave the app and come back (OnApplicationPause), "wait SECONDS" runs
+// frames, "quit" ends; lines starting with # are skipped.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -38,7 +40,8 @@ public static class Program
 		}
 		try
 		{
-			Tap(words[0], words.Skip(1).ToArray());
+			if (words[0] == "pause" || words[0] == "resume") PlayerLoop.Pause(words[0] == "pause");
+			else Tap(words[0], line.Substring(words[0].Length));
 		}
 		catch (TargetInvocationException e)
 		{
@@ -51,8 +54,9 @@ public static class Program
 		PlayerLoop.Frame();
 	}
 
-	static void Tap(string command, string[] args)
+	static void Tap(string command, string rest)
 	{
+		string[] args = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if (command == "show")
 		{
 			// A button whose click shows a panel of the main UI (GameObject.SetActive(true)), e.g. "show MainMenuScreen/AgainstFriendsScreen".
@@ -66,8 +70,19 @@ public static class Program
 		string[] names = command.Substring(0, dot).Split('@');
 		Type type = typeof(GameState).Assembly.GetType(names[0]);
 		if (type == null) throw new ArgumentException("no component " + names[0]);
-		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-			.FirstOrDefault(m => m.Name == command.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+		MethodInfo[] methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+			.Where(m => m.Name == command.Substring(dot + 1)).ToArray();
+		MethodInfo method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length);
+		// Else a text (the last parameter a string) takes the rest of the line, possibly empty, as a text field hands it over.
+		MethodInfo text = methods.FirstOrDefault(m => m.GetParameters().Length > 0 && m.GetParameters().Length - 1 <= args.Length
+			&& m.GetParameters().Last().ParameterType == typeof(string));
+		if (method == null && text != null)
+		{
+			method = text;
+			int count = text.GetParameters().Length - 1;
+			string[] head = rest.TrimStart().Split(new[] { ' ' }, count + 1);
+			args = head.Take(count).Concat(new[] { count < head.Length ? head[count] : "" }).ToArray();
+		}
 		if (method == null) throw new ArgumentException("no public method " + command + " with " + args.Length + " arguments");
 		Object target = null;
 		if (!method.IsStatic)

@@ -1,8 +1,9 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
 /// Front for the ad network. No ad network is built in, so every request is only logged: a
-/// rewarded video is shown and watched to its end, interstitials are answered as without fill.
+/// rewarded video is shown and watched to its end, an interstitial is shown and closed a frame later.
 /// </summary>
 public class AdsController : MonoBehaviour
 {
@@ -28,12 +29,20 @@ public class AdsController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Returns whether an interstitial is shown; without fill it never is.
+	/// Returns whether an interstitial is shown; it is, and it is closed a frame later (the ad is on screen until then).
 	/// </summary>
 	public bool ShowInterstitialAd()
 	{
-		Debug.Log("[Ads] ShowInterstitialAd");
-		return false;
+		Debug.Log("[Ads] ShowInterstitialAd: ad shown");
+		StartCoroutine(CloseInterstitialAd());
+		return true;
+	}
+
+	IEnumerator CloseInterstitialAd()
+	{
+		yield return null;
+		Debug.Log("[Ads] InterstitialAdDidClose");
+		InterstitialAd.RaiseInterstitialAdDidClose();
 	}
 
 	/// <summary>
@@ -43,5 +52,12 @@ public class AdsController : MonoBehaviour
 	{
 		public delegate void InterstitialAdDidCloseHandler();
 		public event InterstitialAdDidCloseHandler InterstitialAdDidClose;
+
+		public void RaiseInterstitialAdDidClose()
+		{
+			if (InterstitialAdDidClose != null) {
+				InterstitialAdDidClose();
+			}
+		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Adjust SDK (com.adjust.sdk.Adjust, AdjustConfig, AdjustEvent, AdjustAttribution): prints the start and each tracked event;
-// no tracker link led to this install, so its attribution is the organic one.
+// the install's attribution comes from the settings ADJUST_NETWORK (default "Organic") and ADJUST_CLICK_LABEL (the tracker link's label; default none).
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -64,16 +64,23 @@ namespace com.adjust.sdk
 	}
 
 	/// <summary>
-	/// No tracker link was clicked before the install, so start attributes it to the network "Organic" without a click label.
+	/// Start attributes the install to the network and click label that the settings ADJUST_NETWORK and ADJUST_CLICK_LABEL name
+	/// (no tracker link: "Organic" without a click label).
 	/// </summary>
 	public static class Adjust
 	{
 		public static void start(AdjustConfig adjustConfig)
 		{
-			Debug.Log("[Adjust] start " + adjustConfig.appToken + " " + adjustConfig.environment + ": attribution Organic");
+			AdjustAttribution attribution = new AdjustAttribution
+			{
+				network = Environment.GetEnvironmentVariable("ADJUST_NETWORK") ?? "Organic",
+				clickLabel = Environment.GetEnvironmentVariable("ADJUST_CLICK_LABEL")
+			};
+			Debug.Log("[Adjust] start " + adjustConfig.appToken + " " + adjustConfig.environment + ": attribution " + attribution.network
+				+ (attribution.clickLabel == null ? string.Empty : " label " + attribution.clickLabel));
 			if (adjustConfig.attributionChanged != null)
 			{
-				adjustConfig.attributionChanged(new AdjustAttribution { network = "Organic" });
+				adjustConfig.attributionChanged(attribution);
 			}
 		}
 

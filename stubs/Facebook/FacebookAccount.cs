@@ -1,4 +1,5 @@
-// Stand-in for Facebook's servers: the local account from the settings FB_USER_ID, FB_USER_NAME and FB_FRIENDS, and answers delivered on the next frame.
+// Stand-in for Facebook's servers: the local account from the settings FB_USER_ID, FB_USER_NAME and FB_FRIENDS, and answers delivered on the next
+// frame or at the end of the frame they are asked in.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -48,13 +49,26 @@ internal static class FacebookAccount
 	/// </summary>
 	public static void Later(Action answer)
 	{
+		Answers().pending.Add(answer);
+	}
+
+	/// <summary>
+	/// Runs the answer at the end of the frame it is asked in (asked between frames: at the end of the next one).
+	/// </summary>
+	public static void ThisFrame(Action answer)
+	{
+		Answers().endOfFrame.Add(answer);
+	}
+
+	private static FacebookAnswers Answers()
+	{
 		if (answers == null)
 		{
 			GameObject host = new GameObject("FacebookAnswers");
 			UnityEngine.Object.DontDestroyOnLoad(host);
 			answers = host.AddComponent<FacebookAnswers>();
 		}
-		answers.pending.Add(answer);
+		return answers;
 	}
 
 	private static string Setting(string name, string fallback)
@@ -67,11 +81,22 @@ internal static class FacebookAccount
 internal class FacebookAnswers : MonoBehaviour
 {
 	internal readonly List<Action> pending = new List<Action>();
+	internal readonly List<Action> endOfFrame = new List<Action>();
 
 	private void Update()
 	{
-		List<Action> due = new List<Action>(pending);
-		pending.Clear();
+		Answer(pending);
+	}
+
+	private void LateUpdate()
+	{
+		Answer(endOfFrame);
+	}
+
+	private static void Answer(List<Action> answers)
+	{
+		List<Action> due = new List<Action>(answers);
+		answers.Clear();
 		foreach (Action answer in due)
 		{
 			answer();

@@ -1,4 +1,6 @@
 // Stand-in for Stan's Assets' Facebook wrapper (SPFacebook, FB_Result, FB_UserInfo): user and friends data of the local account from the settings.
+// User data comes on the next frame; the friends list at the end of the frame it is asked in (the SDK's friends list comes back before a
+// game-server round trip, so the friend ids are there when the user update that follows the request is answered).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -122,7 +124,7 @@ public class SPFacebook : SA_Singleton<SPFacebook>
 	public void LoadFrientdsInfo(int limit)
 	{
 		Debug.Log("[Facebook] LoadFriendsInfo " + limit);
-		FacebookAccount.Later(() =>
+		FacebookAccount.ThisFrame(() =>
 		{
 			FB_Result result;
 			if (FB.IsLoggedIn)

@@ -237,8 +237,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A Facebook id that another player already has moves this device to that player:
-		/// UserChanged with that player's id.
+		/// A Facebook id that another player already has moves this device and the old player's
+		/// matches (as creator and as joiner) to that player: UserChanged with that player's id.
 		/// </summary>
 		private JsonObject UpdateUser(Request request)
 		{
@@ -252,6 +252,13 @@ namespace GameServer
 			{
 				owner.DeviceId = player.DeviceId;
 				owner.SaveTime = Now();
+				foreach (MatchRecord match in matches)
+				{
+					if (match.CreatedId == player.Id)
+						match.CreatedId = owner.Id;
+					if (match.JoinedId == player.Id)
+						match.JoinedId = owner.Id;
+				}
 				return Reply(Status.UserChanged, new JsonObject { ["player_id"] = owner.Id });
 			}
 

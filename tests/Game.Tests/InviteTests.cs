@@ -57,7 +57,7 @@ public class InviteTests
 	}
 
 	[Fact]
-	public void InterstitialsComeInTheRoundsOfTheConfigFromTheSecondSessionAndMoveTheSpecialOneOn()
+	public void InterstitialAdComesInTheRoundsOfTheConfigFromTheSecondSessionAndClosesIntoTheNextMatch()
 	{
 		using (GameRun run = FacebookTests.MenuRun("8901", prefs: "i\tSessionCount\t1\ni\tIsAllowNotificationWasShown\t1\ni\tNameOrConnectWasShow\t1\n"))
 		{
@@ -66,13 +66,10 @@ public class InviteTests
 			run.Tap("ResultScreen.ActionNextMatch");
 			Assert.Equal(GameState.GameScreen.WaitForNextMatch, GameState.Instance.CurrentGameScreen);
 			FacebookTests.PlayRound(run);
-			run.Tap("ResultScreen.ActionNextMatch");
-			Assert.Equal(GameState.GameScreen.FacebookInvite, GameState.Instance.CurrentGameScreen);
-			run.Tap("FacebookInviteScreen.ActionSkip");
+			string output = GameRun.Output(() => run.Tap("ResultScreen.ActionNextMatch"));
+			Assert.Contains("[Ads] ShowInterstitialAd: ad shown", output);
+			Assert.Contains("[Ads] InterstitialAdDidClose", output);
 			Assert.Equal(GameState.GameScreen.WaitForNextMatch, GameState.Instance.CurrentGameScreen);
-			FacebookTests.PlayRound(run);
-			run.Tap("ResultScreen.ActionOnOkClick");
-			Assert.Equal(GameState.GameScreen.MainMenu, GameState.Instance.CurrentGameScreen);
 		}
 	}
 
