@@ -55,7 +55,8 @@ public class AdsController : MonoBehaviour
 
 		public void RaiseInterstitialAdDidClose()
 		{
-			if (InterstitialAdDidClose != null) {
+			if (InterstitialAdDidClose != null)
+			{
 				InterstitialAdDidClose();
 			}
 		}
