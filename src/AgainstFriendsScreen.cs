@@ -40,12 +40,11 @@ public class AgainstFriendsScreen : MonoBehaviour
     {
         var isLoggedInWithFB = FacebookController.Instance.IsLoggedInFacebook();
 
-        // Loading starts before the listener is added, so a load that finishes at once is not
-        // shown.
+        // The listener is added before loading starts, so a load that finishes at once is shown.
+        FacebookController.OnFriendsLoaded += HandleOnFriendsLoaded;
+
         FacebookController.Instance.LoadFriendList();
         SetFacebookButtons(isLoggedInWithFB);
-
-        FacebookController.OnFriendsLoaded += HandleOnFriendsLoaded;
     }
 
     private void OnDisable()

@@ -28,6 +28,11 @@ public class AppPackageController : MonoBehaviour {
         SA_Singleton<AndroidNativeUtility>.instance.CheckIsPackageInstalled("com.whatsapp");
     }
 
+    void OnDestroy()
+    {
+        AndroidNativeUtility.OnPackageCheckResult -= HandleOnPackageCheckResult;
+    }
+
     /// <summary>
     /// Each result is matched by package name, so the three checks may come back in any order.
     /// </summary>

@@ -7,8 +7,8 @@ public class AutoDestructShuriken : MonoBehaviour {
 
     public bool OnlyDeactivate;
     /// <summary>
-    /// After one emission duration the system is checked. A looping system is destroyed at that
-    /// point too, unless OnlyDeactivate is set.
+    /// After one emission duration the system is checked, and again every half second while it
+    /// still has live particles; then it is destroyed, unless OnlyDeactivate is set.
     /// </summary>
     void OnEnable()
     {
@@ -24,6 +24,12 @@ public class AutoDestructShuriken : MonoBehaviour {
 
     void CheckIfAlive()
     {
+        if (GetComponent<ParticleSystem>().IsAlive(true))
+        {
+            Invoke("CheckIfAlive", 0.5f);
+            return;
+        }
+
         // When set, nothing happens here and the object is left as it is.
         if (OnlyDeactivate)
         {

@@ -25,9 +25,13 @@ public class Background : MonoBehaviour
         Instance = this;
         renderer = GetComponent<Renderer>();
 
-        // Subscribed in Awake and never removed, so the static event keeps this handler after the
-        // object is destroyed.
+        // Subscribed in Awake and removed in OnDestroy.
         GameState.OnGameScreenChanged += HandleOnGameScreenChanged;
+    }
+
+    private void OnDestroy()
+    {
+        GameState.OnGameScreenChanged -= HandleOnGameScreenChanged;
     }
 
     void HandleOnGameScreenChanged(GameState.GameScreen gameScreen)

@@ -54,6 +54,11 @@ public class BalancingController : MonoBehaviour {
         IAPController.OnStoreControllerInitialized += HandleOnStoreControllerInitialized;
     }
 
+    void OnDisable()
+    {
+        IAPController.OnStoreControllerInitialized -= HandleOnStoreControllerInitialized;
+    }
+
     void HandleOnStoreControllerInitialized()
     {
         DebugController.Log("small package: " + SmallPackageName);
@@ -87,9 +92,9 @@ public class BalancingController : MonoBehaviour {
         json.GetField(ref shortener, "shortenerService", 2);
         ShortenerService = (UrlShortener)shortener;
 
-        // "adsLevelCount" and "shopDiscountPackage" are dereferenced without null checks, so a
-        // payload missing either one throws, and every field read after it is skipped.
-        JSONObject ads = json.GetField("adsLevelCount");
+        // A payload missing "adsLevelCount" or "shopDiscountPackage" reads it as an empty object,
+        // so its values stay as they are and the fields after it are still read.
+        JSONObject ads = json.GetField("adsLevelCount") ?? new JSONObject(JSONObject.Type.OBJECT);
         JSONObject numbers = ads.GetField("rounds");
         ads.GetField(ref Repeat, "repeat");
 
@@ -136,7 +141,7 @@ public class BalancingController : MonoBehaviour {
         }
 
         // discount package
-        JSONObject shopDiscountPackage = json.GetField("shopDiscountPackage");
+        JSONObject shopDiscountPackage = json.GetField("shopDiscountPackage") ?? new JSONObject(JSONObject.Type.OBJECT);
         shopDiscountPackage.GetField(ref SmallPackageName, "low");
         IAPController.Instance.GetPackage(ref SmallPackage, SmallPackageName);
 
@@ -164,7 +169,8 @@ public class BalancingController : MonoBehaviour {
         if (IsSpecialOffer)
         {
             JSONObject endDateObj = shopDiscountPackage.GetField("end_date");
-            if (endDateObj.IsObject)
+            // Without an end date, or with a part of it missing, the end date stays as it is.
+            if (endDateObj != null && endDateObj.IsObject)
             {
                 JSONObject endYear = endDateObj.GetField("year");
                 JSONObject endMonth = endDateObj.GetField("month");
@@ -175,7 +181,10 @@ public class BalancingController : MonoBehaviour {
 
                 // The server gives the end date field by field; DateTime throws on an out-of-range
                 // part such as month 13.
-                EndDate = new System.DateTime((int)endYear.n, (int)endMonth.n, (int)endDay.n, (int)endHour.n, (int)endMinute.n, (int)endSeconds.n);
+                if (endYear != null && endMonth != null && endDay != null && endHour != null && endMinute != null && endSeconds != null)
+                {
+                    EndDate = new System.DateTime((int)endYear.n, (int)endMonth.n, (int)endDay.n, (int)endHour.n, (int)endMinute.n, (int)endSeconds.n);
+                }
             }
         }
 

@@ -128,9 +128,8 @@ public class Ball : MonoBehaviour
 
         if (collision.collider.gameObject.layer == LayerMask.NameToLayer("WinBoxCollider"))
         {
-            // Passes the other body's velocity as the position argument, and it assumes the WinBox
-            // collider has a Rigidbody.
-            SoundController.Instance.PlaySound(SoundController.SoundType.BallHitBox, collision.rigidbody.velocity);
+            // Passes this ball's velocity, which the box collider needs no Rigidbody for.
+            SoundController.Instance.PlaySound(SoundController.SoundType.BallHitBox, myRigidbody.velocity);
         }
     }
 }

@@ -70,6 +70,20 @@ public class BallController : MonoBehaviour {
 		LevelController.OnStartLevel += HandleOnStartLevel;
 	}
 
+	void OnDestroy(){
+		GameController.OnGameStateChanged -= HandleOnGameStateChanged;
+		InputController.OnDragStart -= HandleOnDragStart;
+		InputController.OnDragFinish -= HandleOnDragFinished;
+		InputController.OnFingerEnteredCancelShotArea -= HandleFingerEnteredCancelShotArea;
+		InputController.OnDestroyBall -= HandleOnDestroyBall;
+
+		RoomExtentTrigger.OnBallHitRoomExtentTrigger -= HandleOnBallHitRoomExtentTrigger;
+		WinBoxTrigger.OnBallHitBoxTrigger -= HandleOnBallHitBoxTrigger;
+		DeathTrigger.OnBallHitDeathTrigger -= HandleOnBallHitRoomExtentTrigger;
+
+		LevelController.OnStartLevel -= HandleOnStartLevel;
+	}
+
 	void OnEnable(){
 		CancelGamePopup.OnCancelPopUp += HandleOnCancelPopUp;
 		GameController.OnRoundFinished += HandleOnRoundFinished;
@@ -113,9 +127,12 @@ public class BallController : MonoBehaviour {
 			}
 		}
 		else {
+			// Retired balls go back to their old-ball state, not to the Ball layer.
 			for (int i = 0; i < balls.Count; i++) {
-				if(balls[i] != null)
+				if(balls[i] != null && balls[i].GetComponent<Ball>().IsBallActive())
 					balls[i].layer = LayerMask.NameToLayer("Ball");
+				else if(balls[i] != null)
+					DeactivateBall(balls[i]);
 			}
 		}
 	}

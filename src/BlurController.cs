@@ -105,7 +105,7 @@ public class BlurController : MonoBehaviour
 
     private void HandleOnCancelPopUp(bool isShown, bool yesButtonPressed)
     {
-        HandleOnDialogOpenClosed();
+        HandleOnDialogOpenClosed(isShown);
     }
 
     private void HandleOnDialogOpenClosed()
@@ -115,11 +115,18 @@ public class BlurController : MonoBehaviour
 
     private void HandleOnDialogOpenClosed(bool isOpen)
     {
+        // A running fade and a pending fade-out or disable are stopped first, so they cannot
+        // drive or turn off the blur set below.
+        iTween.Stop(gameObject);
+        CancelInvoke("DisableBlurEffect");
+        CancelInvoke("HandleOnDialogOpenClosed");
+
         if (isOpen)
         {
-            // The tween value is doubled in FadeInOutBlur, so fading to 1 gives a blur size of 2.
+            // The tween value is doubled in FadeInOutBlur, so the start value is halved and fading
+            // to 1 gives a blur size of 2.
             iTween.ValueTo(gameObject, iTween.Hash(
-                "from", blurEffect.blurSize,
+                "from", blurEffect.blurSize / 2.0f,
                 "to", 1,
                 "easetype", iTween.EaseType.easeOutCubic,
                 "time", 1,

@@ -289,7 +289,10 @@ public class EnergyBar : MonoBehaviour
 	{
 		iTween.Stop(gameObject);
 		yield return new WaitForSeconds(0.1f);
-		iTween.ValueTo(gameObject, iTween.Hash("from", canvasGroup.alpha, "to", 0.0f, "time", 0.2f, "onupdate", "SetCanvasGroupAlpha", "onupdatetarget", gameObject));
+		// A bar without a canvas group has nothing to fade and is only deactivated.
+		if (canvasGroup != null) {
+			iTween.ValueTo(gameObject, iTween.Hash("from", canvasGroup.alpha, "to", 0.0f, "time", 0.2f, "onupdate", "SetCanvasGroupAlpha", "onupdatetarget", gameObject));
+		}
 		DestroyEmptyEnergyFx();
 		yield return new WaitForSeconds(0.2f);
 		iTween.Stop(gameObject);

@@ -121,18 +121,23 @@ public class FacebookController : MonoBehaviour
 
         JSONObject jsonObject = new JSONObject(SPFacebook.Instance.userInfo.RawJSON);
         JSONObject ageJson = jsonObject.GetField("age_range");
-        float minAge = ageJson.GetField("min").n;
 
-        // age_range may omit "max". For example {"min":21} gives "21-99" and {"min":18,"max":20}
-        // gives "18-20".
-        float maxAge = 99;
-
-        if(ageJson.HasField("max"))
+        // age_range is left out when the age is not shared; the age then stays unset.
+        if(ageJson != null)
         {
-            maxAge = ageJson.GetField("max").n;
-        }
+            float minAge = ageJson.GetField("min").n;
 
-        GameState.Instance.Player.Age = minAge + "-" + maxAge;
+            // age_range may omit "max". For example {"min":21} gives "21-99" and {"min":18,"max":20}
+            // gives "18-20".
+            float maxAge = 99;
+
+            if(ageJson.HasField("max"))
+            {
+                maxAge = ageJson.GetField("max").n;
+            }
+
+            GameState.Instance.Player.Age = minAge + "-" + maxAge;
+        }
 
 
 

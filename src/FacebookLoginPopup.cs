@@ -34,6 +34,7 @@ public class FacebookLoginPopup : MonoBehaviour
 	{
 		if (GameState.Instance.Player == null) {
 			gameObject.SetActive(false);
+			return;
 		}
 		// Coroutines, invokes and tweens left from an earlier showing are cleared, and both flags
 		// reset, so the slide-in starts fresh.
@@ -47,7 +48,7 @@ public class FacebookLoginPopup : MonoBehaviour
 		// The popup closes once Facebook setup finishes, and also when the screen changes to
 		// anything but Menu.
 		FacebookController.OnFacebookInitCompleted += HandleOnFacebookInitCompleted;
-		StartCoroutine(AnimateIn());
+		StartCoroutine("AnimateIn");
 	}
 
 	private void OnDisable()
@@ -93,7 +94,7 @@ public class FacebookLoginPopup : MonoBehaviour
 
 	private void StartAnimateOut()
 	{
-		StopCoroutine(AnimateIn());
+		StopCoroutine("AnimateIn");
 		StartCoroutine(AnimateOut());
 	}
 
@@ -105,7 +106,7 @@ public class FacebookLoginPopup : MonoBehaviour
 		}
 		isAnimateIn = false;
 		isAnimateOut = true;
-		StopCoroutine(AnimateIn());
+		StopCoroutine("AnimateIn");
 		iTween.Stop(gameObject);
 		yield return new WaitForSeconds(0.01f);
 		isAnimateOut = false;

@@ -39,10 +39,10 @@ public class FadeOutShadowBall : MonoBehaviour {
             return;
         }
 
-        if (Vector3.Distance(gameObject.transform.position, target.transform.position) < 3.0f)
+        if (!isFastFadeOut && Vector3.Distance(gameObject.transform.position, target.transform.position) < 3.0f)
         {
-            // Jumping to 4 s starts the fade at once and puts the destroy 2 s later; this is
-            // repeated every frame while the ball stays near the box.
+            // Jumping to 4 s starts the fade at once and puts the destroy 2 s later; this happens
+            // once, when the ball first comes near the box.
             timePassed = 4.0f;
             isFastFadeOut = true;
         }

@@ -1003,9 +1003,9 @@ public class FriendsController : MonoBehaviour {
 
         for (int i = 0; i < players.Count; i++)
         {
-            // Duplicates are found by player id or Facebook id. Here "-1" Facebook ids also count
-            // as equal.
-            if (players[i].PlayerId == newPlayer.PlayerId || players[i].FacebookUserId == newPlayer.FacebookUserId)
+            // Duplicates are found by player id or Facebook id; "-1", a player without a Facebook
+            // account, matches no one by Facebook id.
+            if (players[i].PlayerId == newPlayer.PlayerId || (newPlayer.FacebookUserId != "-1" && players[i].FacebookUserId == newPlayer.FacebookUserId))
             {
                 isNewPlayer = false;
                 break;

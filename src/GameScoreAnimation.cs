@@ -115,9 +115,9 @@ public class GameScoreAnimation : MonoBehaviour
 
             // iTween callbacks are looked up by name on this gameObject, so renaming StopScaling,
             // SetAlphaToScoreAnimationObjects or SetPosition breaks them.
-            iTween.ScaleTo(gameObject, iTween.Hash("scale", Vector3.one * 1.1f, "easytype", iTween.EaseType.linear, "time", firstAnimationTime, "oncomplete", "StopScaling", "oncompletetarget", gameObject));
+            iTween.ScaleTo(gameObject, iTween.Hash("scale", Vector3.one * 1.1f, "easetype", iTween.EaseType.linear, "time", firstAnimationTime, "oncomplete", "StopScaling", "oncompletetarget", gameObject));
 
-            iTween.ValueTo(gameScoreText.gameObject, iTween.Hash("from", gameScoreImage.color, "to", goldColor, "easytype", iTween.EaseType.easeOutSine, "time", firstAnimationTime, "onupdate", "SetAlphaToScoreAnimationObjects", "onupdatetarget", gameObject));
+            iTween.ValueTo(gameScoreText.gameObject, iTween.Hash("from", gameScoreImage.color, "to", goldColor, "easetype", iTween.EaseType.easeOutSine, "time", firstAnimationTime, "onupdate", "SetAlphaToScoreAnimationObjects", "onupdatetarget", gameObject));
 
             SoundController.Instance.PlaySound(SoundController.SoundType.GameScore);
 
@@ -126,9 +126,9 @@ public class GameScoreAnimation : MonoBehaviour
 
         if (playScoreAnimation)
         {
-            iTween.ValueTo(gameScoreTypeText.gameObject, iTween.Hash("delay", waitingTime, "from", spawnPosition.y, "to", spawnPosition.y + 30, "easytype", iTween.EaseType.easeOutSine, "time", secondAnimationTime, "onupdate", "SetPosition", "onupdatetarget", gameObject));
+            iTween.ValueTo(gameScoreTypeText.gameObject, iTween.Hash("delay", waitingTime, "from", spawnPosition.y, "to", spawnPosition.y + 30, "easetype", iTween.EaseType.easeOutSine, "time", secondAnimationTime, "onupdate", "SetPosition", "onupdatetarget", gameObject));
 
-            iTween.ValueTo(gameScoreText.gameObject, iTween.Hash("delay", waitingTime, "from", goldColor, "to", whiteInvisibleColor, "easytype", iTween.EaseType.easeOutSine, "time", secondAnimationTime, "onupdate", "SetAlphaToScoreAnimationObjects", "onupdatetarget", gameObject));
+            iTween.ValueTo(gameScoreText.gameObject, iTween.Hash("delay", waitingTime, "from", goldColor, "to", whiteInvisibleColor, "easetype", iTween.EaseType.easeOutSine, "time", secondAnimationTime, "onupdate", "SetAlphaToScoreAnimationObjects", "onupdatetarget", gameObject));
         }		
 	}	
 

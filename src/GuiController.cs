@@ -521,13 +521,15 @@ public class GuiController : MonoBehaviour
     }
 
     /// <summary>
-    /// A fade in waits fadeBackDelay (0.25 s) and then fades out; a completed fade out hides the
-    /// overlay and returns to Idle.
+    /// A fade in waits fadeBackDelay (0.25 s) and then fades out; a completed fade in or out
+    /// returns to Idle, so a fade in asked for during the wait starts again, and a completed fade
+    /// out hides the overlay.
     /// </summary>
     public void OverlayAlphaBlendCompleted()
     {
         if (this.targetAlpha >= 1)
         {
+            this.currentFadeState = FadeState.Idle;
             this.Invoke("FadeOverlayOut", this.fadeBackDelay);
         }
         else

@@ -12,7 +12,7 @@ using System.Linq;
 
 public static class Helpers
 {
-	static Regex regex = new Regex(@"\\u(?<Value>[a-zA-Z0-9]{4})", RegexOptions.None);
+	static Regex regex = new Regex(@"\\u(?<Value>[0-9a-fA-F]{4})", RegexOptions.None);
 
 	public static float FXLinear(float x, float xMin, float xMax, float yMin, float yMax, bool clampBetweenAreaOfY = false)
 	{
@@ -236,23 +236,25 @@ public static class Helpers
 			{
 				if (fi.CreationTime.AddDays(2) > DateTime.Now)
 				{
-					var loadImage = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
+					using var loadImage = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
 					yield return loadImage;
 					if (String.IsNullOrEmpty(loadImage.error) && loadImage.bytes.Count() > 100)
 					{
 					    if (OnImageLoaded != null) OnImageLoaded();
                         yield return new WaitForSeconds(0.1f);
-						playerAvatarSprite.sprite = Sprite.Create(loadImage.texture,
+						// Each read of WWW.texture makes a new texture, so it is read once.
+						var texture = loadImage.texture;
+						playerAvatarSprite.sprite = Sprite.Create(texture,
 						                                          new Rect(0f, 0f,
-						                                                   loadImage.texture.width,
-						                                                   loadImage.texture.height),
+						                                                   texture.width,
+						                                                   texture.height),
 						                                          new Vector2(0.5f, 0.5f));
 						yield break;
 					}
 				}
 			}
 			
-			var wwwRequestUserAvatar = new WWW(url);
+			using var wwwRequestUserAvatar = new WWW(url);
 
 			yield return wwwRequestUserAvatar;
 
@@ -267,9 +269,10 @@ public static class Helpers
 				    if (OnImageLoaded != null) OnImageLoaded();
                     yield return new WaitForSeconds(0.1f);
 
-                    playerAvatarSprite.sprite = Sprite.Create(wwwRequestUserAvatar.texture,
-					                                          new Rect(0f, 0f, wwwRequestUserAvatar.texture.width,
-					                                                   wwwRequestUserAvatar.texture.height),
+                    var texture = wwwRequestUserAvatar.texture;
+                    playerAvatarSprite.sprite = Sprite.Create(texture,
+					                                          new Rect(0f, 0f, texture.width,
+					                                                   texture.height),
 					                                          new Vector2(0.5f, 0.5f));
 				}
 				else
@@ -314,14 +317,15 @@ public static class Helpers
 		
 		foreach (var fileInfo in info)
 		{
-			var www = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + fileInfo.Name);
+			using var www = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + fileInfo.Name);
 			
 			yield return www;
 			
 			if (String.IsNullOrEmpty(www.error) && www.bytes.Count() > 100)
 			{
-				var sprite = Sprite.Create(www.texture,
-				                           new Rect(0f, 0f, www.texture.width, www.texture.height),
+				var texture = www.texture;
+				var sprite = Sprite.Create(texture,
+				                           new Rect(0f, 0f, texture.width, texture.height),
 				                           new Vector2(0.5f, 0.5f)
 				                           );
 				
@@ -346,23 +350,25 @@ public static class Helpers
 			{
 				if (fi.CreationTime.AddDays(2) > DateTime.Now)
 				{
-					var loadImage = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
+					using var loadImage = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
 					yield return loadImage;
 					if (String.IsNullOrEmpty(loadImage.error) && loadImage.bytes.Count() > 100)
 					{
 					    if (OnImageLoaded != null) OnImageLoaded();
                         yield return new WaitForSeconds(0.1f);
-						playerAvatarSprite.sprite = Sprite.Create(loadImage.texture,
+						// Each read of WWW.texture makes a new texture, so it is read once.
+						var texture = loadImage.texture;
+						playerAvatarSprite.sprite = Sprite.Create(texture,
 																  new Rect(0f, 0f,
-																		   loadImage.texture.width,
-																		   loadImage.texture.height),
+																		   texture.width,
+																		   texture.height),
 																  new Vector2(0.5f, 0.5f));
 						yield break;
 					}
 				}
 			}
 
-			var wwwRequestUserAvatar = new WWW(url);
+			using var wwwRequestUserAvatar = new WWW(url);
 
 			yield return wwwRequestUserAvatar;
 
@@ -377,9 +383,10 @@ public static class Helpers
 				    if (OnImageLoaded != null) OnImageLoaded();
                     yield return new WaitForSeconds(0.1f);
 
-                    playerAvatarSprite.sprite = Sprite.Create(wwwRequestUserAvatar.texture,
-															  new Rect(0f, 0f, wwwRequestUserAvatar.texture.width,
-																	   wwwRequestUserAvatar.texture.height),
+                    var texture = wwwRequestUserAvatar.texture;
+                    playerAvatarSprite.sprite = Sprite.Create(texture,
+															  new Rect(0f, 0f, texture.width,
+																	   texture.height),
 															  new Vector2(0.5f, 0.5f));
 				}
 				else
@@ -453,11 +460,11 @@ public static class Helpers
     public static string GetBundleVersionCode()
     {
         string bundleCode = string.Empty;
-        AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-        AndroidJavaObject pm = currentActivity.Call<AndroidJavaObject>("getPackageManager");
+        using AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        using AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        using AndroidJavaObject pm = currentActivity.Call<AndroidJavaObject>("getPackageManager");
         string packageName = currentActivity.Call<string>("getPackageName");
-        AndroidJavaObject packageInfo =
+        using AndroidJavaObject packageInfo =
                 pm.Call<AndroidJavaObject>("getPackageInfo", packageName, 0);
         bundleCode = packageInfo.Get<int>("versionCode").ToString();
         return bundleCode;

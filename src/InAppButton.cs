@@ -88,7 +88,7 @@ public class InAppButton : MonoBehaviour
 
     private void OnDisable()
     {
-        iTween.Stop(this.specialOfferButtonSpecialTimeText.gameObject);
+        iTween.Stop(this.specialOfferButtonSpecialDescriptionText.gameObject);
         this.StopAllCoroutines();
     }
 

@@ -134,6 +134,7 @@ public class InviteGameScoreAnimation : MonoBehaviour
         if (!getCurrentTargetScore)
         {
             getCurrentTargetScore = true;
+            GameState.Instance.Player.AddGameScorePoints(targetScore);
             StopAnimation();
             DeactivateGameObject();
         }

@@ -573,8 +573,8 @@ public class LevelController : MonoBehaviour
 
     /// <summary>
     /// Like GetRandomLevel but limited to one category, and the currently loaded position is
-    /// excluded from the candidates. A null fixed pick falls back to the pick across all
-    /// categories.
+    /// excluded from the candidates. A fixed pick past the end of the candidates falls back to the
+    /// pick across all categories.
     /// </summary>
     public Level GetRandomLevel(LevelCategory levelCategory)
     {
@@ -644,7 +644,7 @@ public class LevelController : MonoBehaviour
                 }
                 break;
             case 1:
-                if (levelList[1] != null)
+                if (levelList.Count > 1)
                 {
                     levelResult = levelList[1];
                 }
@@ -654,7 +654,7 @@ public class LevelController : MonoBehaviour
                 }
                 break;
             case 2:
-                if (levelList[2] != null)
+                if (levelList.Count > 2)
                 {
                     levelResult = levelList[2];
                 }
@@ -1125,7 +1125,9 @@ public class LevelController : MonoBehaviour
     }
 
     /// <summary>
-    /// All three of position, variance and difficulty must match.
+    /// All three of position, variance and difficulty must match. The variance is read from the
+    /// loaded scene name, because the random pickers overwrite CurrentVariance on the shared Level
+    /// objects.
     /// </summary>
     private bool IsPreLoadedLevel(int levelPos, int variance, LevelDifficulty difficulty)
     {
@@ -1134,7 +1136,7 @@ public class LevelController : MonoBehaviour
             return false;
         }
 
-        if (currentLoadedLevel.LevelPosition == levelPos && variance == currentLoadedLevel.CurrentVariance && difficulty == currentLoadedLevel.CurrentDifficultLevel)
+        if (currentLoadedLevel.LevelPosition == levelPos && variance == GetPreLoadedLevelVariance() && difficulty == currentLoadedLevel.CurrentDifficultLevel)
         {
             return true;
         }
@@ -1459,7 +1461,8 @@ public class LevelController : MonoBehaviour
 
                 var loadedUnlockedCategories =
                     new JSONObject(PlayerPrefs.GetString("unlockedCategories"));
-                if (loadedUnlockedCategories == null)
+                // An empty or missing save parses to no array.
+                if (!loadedUnlockedCategories.IsArray)
                 {
                     long playerScore = GameState.Instance.Player.PlayerScore;
                     for (int i = 0; i < isCategoryUnlocked.Length; i++)
@@ -1572,7 +1575,8 @@ public class LevelController : MonoBehaviour
 
                 if (foundUnlockedLevels < 3)
                 {
-                    for (int j = 0; j < foundUnlockedLevels; j++)
+                    // One locked level is unlocked per missing level, up to three unlocked.
+                    for (int j = 0; j < 3 - foundUnlockedLevels; j++)
                     {
                         foreach (var level in levels)
                         {
@@ -1580,6 +1584,7 @@ public class LevelController : MonoBehaviour
                             {
                                 DebugController.Log("CheckForThreeUnlockedLevelsOfCategory - level: " + level.LevelNumber);
                                 level.CurrentLevelStatus = Level.LevelStatus.Unlocked;
+                                break;
                             }
                         }
                     }

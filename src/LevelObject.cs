@@ -186,9 +186,9 @@ public class LevelObject : MonoBehaviour
 
 		if (this.animateByTrigger && animateToTriggerEndPoint == false)
 		{
-			// Reverting with RotateTowards on Euler angles treated as a vector; the step length
-			// carries the sign of -speed times direction.
-			this.levelObject.localEulerAngles = Vector3.RotateTowards(this.levelObject.localEulerAngles, this.spawnRotation, Time.fixedDeltaTime *-this.rotationSpeed * (int)rotationDirection, Time.fixedDeltaTime *-this.rotationSpeed * (int)rotationDirection);
+			// Reverting turns back toward the spawn rotation by the rotation speed in degrees per
+			// second, whichever direction it turned in.
+			this.levelObject.localRotation = Quaternion.RotateTowards(this.levelObject.localRotation, Quaternion.Euler(this.spawnRotation), Time.fixedDeltaTime * Mathf.Abs(this.rotationSpeed));
 		}
 		else
 		{

@@ -53,8 +53,8 @@ public class LinkShorter : MonoBehaviour
 			if (www.error != null)
 			{
 				Debug.LogError(www.error);
-				// On a failed request the callback never runs and listeners get nothing.
-				yield break;
+				// On a failed request listeners get the long URL.
+				break;
 			}
 			
 			shortUrl = www.text;
@@ -89,7 +89,7 @@ public class LinkShorter : MonoBehaviour
 			if (www.error != null)
 			{
 				DebugController.LogError(www.error);
-				yield break;
+				break;
 			}
 
 			

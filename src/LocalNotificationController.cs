@@ -39,6 +39,7 @@ public class LocalNotificationController : MonoBehaviour
 
 	void OnDisable()
 	{
+		SA_Singleton<AndroidNotificationManager>.Instance.OnNotificationIdLoaded -=  OnNotificationIdLoaded;
 		EnergyController.OnEnergySlotsChanged -= HandleOnEnergySlotsChanged;
 	}
 

@@ -57,10 +57,10 @@ public class NativeSharePopup : MonoBehaviour {
 	void OnEnable() {
 		attentionObject.SetActive (showAttentionObject);
 
-		// With no player the popup disables itself, but the code below still runs during this
-		// call.
+		// With no player the popup disables itself and nothing below runs.
 		if (GameState.Instance.Player == null) {
 			gameObject.SetActive (false);
+			return;
 		}
 		StopAllCoroutines ();
 
@@ -75,7 +75,7 @@ public class NativeSharePopup : MonoBehaviour {
 		// handler is added twice.
 		GameState.OnGameScreenChanged += HandleOnGameScreenChanged;
 
-		StartCoroutine (AnimateIn ());
+		StartCoroutine ("AnimateIn");
 	}
 
 	void OnDisable() {
@@ -132,8 +132,7 @@ public class NativeSharePopup : MonoBehaviour {
 	}
 
 	private void StartAnimateOut() {
-		// StopCoroutine is given a new iterator here, not the one that is running.
-		StopCoroutine (AnimateIn ());
+		StopCoroutine ("AnimateIn");
 		StartCoroutine(AnimateOut());
 	}
 
@@ -143,7 +142,7 @@ public class NativeSharePopup : MonoBehaviour {
 		}
 		isAnimateIn = false;
 		isAnimateOut = true;
-		StopCoroutine (AnimateIn ());
+		StopCoroutine ("AnimateIn");
 		iTween.Stop (gameObject);
 		iTween.Stop (nativeShareButton);
 

@@ -71,7 +71,7 @@ public class NotificationResult : MonoBehaviour {
 	}
 
 	private void ResetPosition() {
-		StopCoroutine (AnimateIn ());
+		StopCoroutine ("AnimateIn");
 
 		vsRectTransform.gameObject.SetActive (false);
 
@@ -85,7 +85,7 @@ public class NotificationResult : MonoBehaviour {
 	[ContextMenu("Test Animation")]
 	private void TestAnimation() {
 		ResetPosition ();
-		StartCoroutine (AnimateIn ());
+		StartCoroutine ("AnimateIn");
 	}
 
 
@@ -105,7 +105,7 @@ public class NotificationResult : MonoBehaviour {
 		rightPlayerTriesText.text = match.MatchData.PlayerCreatedTries.Count.ToString ();
 		rightPlayerTimeText.text = match.MatchData.PlayerCreatedTime.ToString ("F2") + "s";
 
-		StartCoroutine(AnimateIn ());
+		StartCoroutine("AnimateIn");
 	}
 
 	IEnumerator AnimateIn() {

@@ -72,8 +72,8 @@ public class PortalTrigger : MonoBehaviour
                 velocity = targetPortal.TransformDirection(velocity);
                 velocity.z = 0;
 
-                rigidbody.velocity = velocity;
                 rigidbody.isKinematic = false;
+                rigidbody.velocity = velocity;
             }
         }
     }

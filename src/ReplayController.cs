@@ -144,10 +144,12 @@ public class ReplayController : MonoBehaviour {
 			StopAllCoroutines ();
 			otherPlayerTries = new List<TryPackage> ();
 			playerTries = new List<TryPackage> ();
-			// Only the opponent's replay balls are destroyed here; the player's own replay balls
-			// are not.
+			// The replay balls of both players are destroyed here.
 			for (int i = 0; i < otherPlayerBalls.Count; i++) {
 				Destroy(otherPlayerBalls[i]);
+			}
+			for (int i = 0; i < playerBalls.Count; i++) {
+				Destroy(playerBalls[i]);
 			}
 		}
 	}

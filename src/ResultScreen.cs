@@ -326,6 +326,9 @@ public class ResultScreen : MonoBehaviour {
             matchIsPending = false;
         }
 
+        // Nothing of this round is awarded yet, so the list of awarded types starts empty.
+        toRemoveGameScoreTypes = new List<GameController.GameScoreType>();
+
         // The handle is kept so StopAnimationAndAddGameScoresInstantly can stop exactly this
         // coroutine.
         addGameScoresCoroutine = StartCoroutine(AddGameScoresByAnimation());

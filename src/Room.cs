@@ -54,7 +54,7 @@ public class Room : MonoBehaviour
 		LevelController.OnStartLevel += HandleOnStartLevel;
 	}
 	
-	void OnDestroy ()
+	void OnDisable ()
 	{
 		LevelController.OnStartLevel -= HandleOnStartLevel;
 	}

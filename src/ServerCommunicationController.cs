@@ -193,9 +193,12 @@ public class ServerCommunicationController : MonoBehaviour
     {
         string urlpart = "user/login/token";
 
-        // Sends no form body. WrongMethod as the error status means a failed request sends nothing
-        // to DoResponseActions.
-        StartCoroutine(PostRequest(urlpart, null, ServerResponseStatus.WrongMethod));
+        WWWForm wwwForm = new WWWForm();
+        wwwForm.AddField("token", loginToken);
+
+        // WrongMethod as the error status means a failed request sends nothing to
+        // DoResponseActions.
+        StartCoroutine(PostRequest(urlpart, wwwForm.data, ServerResponseStatus.WrongMethod));
     }
 
     public void Login()
@@ -232,8 +235,8 @@ public class ServerCommunicationController : MonoBehaviour
 
         wwwForm.AddField("username", GameState.Instance.Player.PlayerName);
 
-        // On failure UserLoginFailed is passed, but PostRequest only reports MatchNotFound and
-        // UserRegisterFailed, so a network failure here leaves IsLoggedIn as it was.
+        // On failure UserLoginFailed is passed, but PostRequest does not report it, so a network
+        // failure here leaves IsLoggedIn as it was.
         StartCoroutine(PostRequest(urlpart, wwwForm.data, ServerResponseStatus.UserLoginFailed));
     }
 
@@ -623,7 +626,7 @@ public class ServerCommunicationController : MonoBehaviour
         if (0 < GameState.Instance.LastTimeMatchFetchedTimestampInTicks)
             wwwForm.AddField("timestamp", (GameState.Instance.LastTimeMatchFetchedTimestampInTicks).ToString());
 
-        StartCoroutine(PostRequest(urlpart, wwwForm.data, ServerResponseStatus.WrongMethod));
+        StartCoroutine(PostRequest(urlpart, wwwForm.data, ServerResponseStatus.MatchListFailed));
     }
 
     public bool HasOpenValnenexReward()
@@ -666,7 +669,7 @@ public class ServerCommunicationController : MonoBehaviour
     /// </summary>
     private IEnumerator StartGetRequest(string url)
     {
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         yield return www;
         if (www.error != null)
         {
@@ -681,8 +684,8 @@ public class ServerCommunicationController : MonoBehaviour
 
     /// <summary>
     /// Every POST carries device type, device id and app version headers. On failure only
-    /// MatchNotFound and UserRegisterFailed get a status sent to DoResponseActions; every other
-    /// failure is only logged.
+    /// MatchNotFound, UserRegisterFailed and MatchListFailed get a status sent to
+    /// DoResponseActions; every other failure is only logged.
     /// </summary>
     private IEnumerator PostRequest(string urlpart, byte[] data, ServerResponseStatus responseOnError)
     {
@@ -694,7 +697,8 @@ public class ServerCommunicationController : MonoBehaviour
 
         string url = ServerUrl + urlpart;
 
-        WWW www = new WWW(url, data, header);
+        // Disposed when the request ends, which also aborts a request that timed out.
+        using WWW www = new WWW(url, data, header);
 
         // The timeout is 30 seconds of fixed-step time counted once per physics step, so it runs
         // on game time and stretches when the time scale is lowered.
@@ -729,7 +733,7 @@ public class ServerCommunicationController : MonoBehaviour
                 data1.Status = responseOnError;
                 DoResponseActions(data1);
             }
-            else if (responseOnError == ServerResponseStatus.UserRegisterFailed)
+            else if (responseOnError == ServerResponseStatus.UserRegisterFailed || responseOnError == ServerResponseStatus.MatchListFailed)
             {
                 ServerResponseData data1 = new ServerResponseData();
                 data1.Status = responseOnError;

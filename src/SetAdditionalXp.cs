@@ -25,9 +25,8 @@ public class SetAdditionalXp : MonoBehaviour
 
     void OnEnable()
     {
-        // StopCoroutine with a fresh enumerator does not stop an already running instance of this
-        // coroutine.
-        StopCoroutine(StartAdditionalXpFillAnimation());
+        // Stopped by name, so an already running instance of this coroutine stops.
+        StopCoroutine("StartAdditionalXpFillAnimation");
 
         SetInitFillAmount();
 
@@ -42,7 +41,7 @@ public class SetAdditionalXp : MonoBehaviour
 
     void HandleOnGameScoreChanged(long newScore)
     {
-        StopCoroutine(StartAdditionalXpFillAnimation());
+        StopCoroutine("StartAdditionalXpFillAnimation");
 
         long newTargetScore = GameState.Instance.GetTargetScoreForNextPlayerRank(newScore);
 
@@ -71,7 +70,7 @@ public class SetAdditionalXp : MonoBehaviour
         if (!gameObject.activeInHierarchy)
             return;
         
-        StartCoroutine(StartAdditionalXpFillAnimation());
+        StartCoroutine("StartAdditionalXpFillAnimation");
     }
 
     IEnumerator StartAdditionalXpFillAnimation()

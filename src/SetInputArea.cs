@@ -157,7 +157,7 @@ public class SetInputArea : MonoBehaviour
             if (!isStoppingRestriction)
             {
                 isStoppingRestriction = true;
-                StopCoroutine(StartRestrictionFeedback());
+                StopCoroutine("StartRestrictionFeedback");
                 StartCoroutine(StopRestrictionFeedback());
             }
 
@@ -195,7 +195,7 @@ public class SetInputArea : MonoBehaviour
 
             isRestrictionFeedbackActive = true;
             StopCoroutine(StopRestrictionFeedback());
-            StartCoroutine(StartRestrictionFeedback());
+            StartCoroutine("StartRestrictionFeedback");
         }
         else
         {
@@ -203,7 +203,7 @@ public class SetInputArea : MonoBehaviour
                 return;
 
             isStoppingRestriction = true;
-			StopCoroutine(StartRestrictionFeedback());
+			StopCoroutine("StartRestrictionFeedback");
             StartCoroutine(StopRestrictionFeedback());
         }
     }

@@ -151,9 +151,9 @@ public class SoundController : MonoBehaviour
         }
 
         musicAudioSource.clip = audioClip;
-        // Assigns and rewinds the clip without calling Play; playback relies on the source already
-        // playing or being looped elsewhere.
+        // Assigning a clip stops the source, so the new clip is rewound and played.
         musicAudioSource.time = 0;
+        musicAudioSource.Play();
     }
 
     public void PlaySound(SoundType soundType)

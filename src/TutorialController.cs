@@ -183,13 +183,14 @@ public class TutorialController : MonoBehaviour
         // Clears all coroutines on this component, including the one calling it, so it must be the
         // last action in a coroutine.
         StopAllCoroutines();
-        StartCoroutine(PlayFingerAnimation(delay: delay));
+        StartCoroutine("PlayFingerAnimation", delay);
     }
 
+    // Only the finger loop stops; a pending level load or end panel goes on.
     private void StopFingerAnimation()
     {
         playFingerAnimation = false;
-        StopAllCoroutines();
+        StopCoroutine("PlayFingerAnimation");
         iTween.Stop(fingerSprite);
         fingerSprite.SetActive(false);
         fingerSpriteFx.SetActive(false);

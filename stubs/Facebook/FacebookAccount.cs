@@ -1,5 +1,5 @@
 // Stand-in for Facebook's servers: the local account from the settings FB_USER_ID, FB_USER_NAME and FB_FRIENDS, and answers delivered on the next
-// frame or at the end of the frame they are asked in.
+// frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -52,14 +52,6 @@ internal static class FacebookAccount
 		Answers().pending.Add(answer);
 	}
 
-	/// <summary>
-	/// Runs the answer at the end of the frame it is asked in (asked between frames: at the end of the next one).
-	/// </summary>
-	public static void ThisFrame(Action answer)
-	{
-		Answers().endOfFrame.Add(answer);
-	}
-
 	private static FacebookAnswers Answers()
 	{
 		if (answers == null)
@@ -81,22 +73,11 @@ internal static class FacebookAccount
 internal class FacebookAnswers : MonoBehaviour
 {
 	internal readonly List<Action> pending = new List<Action>();
-	internal readonly List<Action> endOfFrame = new List<Action>();
 
 	private void Update()
 	{
-		Answer(pending);
-	}
-
-	private void LateUpdate()
-	{
-		Answer(endOfFrame);
-	}
-
-	private static void Answer(List<Action> answers)
-	{
-		List<Action> due = new List<Action>(answers);
-		answers.Clear();
+		List<Action> due = new List<Action>(pending);
+		pending.Clear();
 		foreach (Action answer in due)
 		{
 			answer();

@@ -1,6 +1,6 @@
 // Stand-in for Stan's Assets' Facebook wrapper (SPFacebook, FB_Result, FB_UserInfo): user and friends data of the local account from the settings.
-// User data comes on the next frame; the friends list at the end of the frame it is asked in (the SDK's friends list comes back before a
-// game-server round trip, so the friend ids are there when the user update that follows the request is answered).
+// User data comes on the next frame; the friends list at once, as a list the SDK already holds (so the friend ids are there when the user
+// update that follows the request is answered).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -46,14 +46,14 @@ public class FB_UserInfo
 	public string RawJSON { get; private set; }
 
 	/// <summary>
-	/// The age is not known either: age_range holds Facebook's widest range, {"min":13}.
+	/// The login asks for no age permission (user_age_range), so the data holds no age_range.
 	/// </summary>
 	public FB_UserInfo(string id, string name)
 	{
 		Id = id;
 		FirstName = name.Split(' ')[0];
 		Gender = FB_Gender.Undefined;
-		RawJSON = "{\"id\":" + Quote(id) + ",\"name\":" + Quote(name) + ",\"first_name\":" + Quote(FirstName) + ",\"age_range\":{\"min\":13}}";
+		RawJSON = "{\"id\":" + Quote(id) + ",\"name\":" + Quote(name) + ",\"first_name\":" + Quote(FirstName) + "}";
 	}
 
 	/// <summary>
@@ -124,23 +124,20 @@ public class SPFacebook : SA_Singleton<SPFacebook>
 	public void LoadFrientdsInfo(int limit)
 	{
 		Debug.Log("[Facebook] LoadFriendsInfo " + limit);
-		FacebookAccount.ThisFrame(() =>
+		FB_Result result;
+		if (FB.IsLoggedIn)
 		{
-			FB_Result result;
-			if (FB.IsLoggedIn)
-			{
-				List<FB_UserInfo> friends = FacebookAccount.Friends();
-				friendsList = friends.GetRange(0, Math.Min(limit, friends.Count));
-				result = new FB_Result(null);
-			}
-			else
-			{
-				result = new FB_Result("not logged in");
-			}
-			if (OnFriendsDataRequestCompleteAction != null)
-			{
-				OnFriendsDataRequestCompleteAction(result);
-			}
-		});
+			List<FB_UserInfo> friends = FacebookAccount.Friends();
+			friendsList = friends.GetRange(0, Math.Min(limit, friends.Count));
+			result = new FB_Result(null);
+		}
+		else
+		{
+			result = new FB_Result("not logged in");
+		}
+		if (OnFriendsDataRequestCompleteAction != null)
+		{
+			OnFriendsDataRequestCompleteAction(result);
+		}
 	}
 }

@@ -149,7 +149,7 @@ namespace GameServer
 			{
 				case "user/register": return Register(request);
 				case "user/login": return Login(request);
-				case "user/login/token": return Reply(PlayerByDevice(request) != null ? Status.TokenValid : Status.TokenInvalid);
+				case "user/login/token": return Reply(players.Values.Any(p => p.Token == Text(request, "token")) ? Status.TokenValid : Status.TokenInvalid);
 				case "user/update": return UpdateUser(request);
 				case "user/perfect_shot/list": return PerfectShots(request);
 				case "user/activate_push": return Push(request, true);

@@ -36,12 +36,20 @@ public class FacebookTests
 			PlayerPackage player = GameState.Instance.Player;
 			Assert.Equal("Ann", player.PlayerName);
 			Assert.Equal("5551", player.FacebookUserId);
-			Assert.Equal("13-99", player.Age);
+			// The login asks for no age, so the user data has no age_range and the age stays unset.
+			Assert.Null(player.Age);
 			Assert.Contains("5551", player.PlayerAvatarUrl);
 			Assert.Equal(4, EnergyController.Instance.GetMaxEnergySlots());
 			Assert.Equal(4, EnergyController.Instance.GetActiveEnergySlots());
 			Assert.DoesNotContain(LevelController.Instance.EasyLevels, level => level.CurrentLevelStatus == Level.LevelStatus.Facebook);
 			Assert.Equal(new[] { "Bob", "Cid" }, FriendsController.Instance.Friends.Select(friend => friend.PlayerName));
+			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<FriendsListItem>().Length);
+			// Opened again, the screen lists the friends that the SDK answers with at once.
+			GameObject screen = UnityEngine.Object.FindObjectOfType<AgainstFriendsScreen>().gameObject;
+			screen.SetActive(false);
+			run.Wait(0.1f);
+			screen.SetActive(true);
+			run.Wait(0.1f);
 			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<FriendsListItem>().Length);
 
 			EnergyController.Instance.RemoveEnergy();

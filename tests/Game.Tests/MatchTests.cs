@@ -93,6 +93,11 @@ public class MatchTests
 		{
 			StartMatch(run);
 			run.Tap("PlayRoomScreen.ActionOnBackClick");
+			// The blur stays raised behind the question.
+			run.Wait(2.5f);
+			UnityStandardAssets.ImageEffects.BlurOptimized blur = Object.FindObjectOfType<UnityStandardAssets.ImageEffects.BlurOptimized>();
+			Assert.True(blur.enabled);
+			Assert.Equal(2f, blur.blurSize, 2);
 			run.Tap("CancelGamePopup.ActionOnCancelGameNoClick");
 			Assert.Null(Object.FindObjectOfType<CancelGamePopup>());
 			Assert.Equal(GameState.GameScreen.PlayRoom, GameState.Instance.CurrentGameScreen);
@@ -111,6 +116,17 @@ public class MatchTests
 		{
 			StartMatch(run);
 			LevelRoom room = RoundStarted(run);
+			// A finger pulled past the longest drag and quickly back: the area flashes and turns white again.
+			Input.SetMousePosition(new Vector3(100f, 100f, 0f));
+			Input.SetMouseButton(0, true);
+			run.Wait(0.02f);
+			Input.SetMousePosition(new Vector3(100f, 1000f, 0f));
+			run.Wait(0.02f);
+			Input.SetMousePosition(new Vector3(100f, 100f, 0f));
+			run.Wait(0.02f);
+			Input.SetMouseButton(0, false);
+			run.Wait(0.3f);
+			Assert.Equal(Color.white, room.InputArea.GetComponent<MeshRenderer>().material.color);
 			Drag(run, 10f);
 			Assert.Empty(GameController.Instance.CurrentTries);
 			Assert.Null(Object.FindObjectOfType<Ball>());
@@ -137,8 +153,14 @@ public class MatchTests
 			Assert.NotEqual(first.MatchId, StartMatch(run, "AllowNotificationScreen.ActionOnNoClick").MatchId);
 			PlayRound(run);
 			run.Wait(3.5f);
+			// Leaving before the points are shown gives all of this round's points, the kinds of the last round included.
+			long score = GameState.Instance.Player.PlayerScore;
+			long points = 0;
+			foreach (GameController.GameScoreType type in GameController.Instance.GetAchievedScoreForRound())
+				points += GameController.Instance.GetPointsForGameScoreType(type);
 			run.Tap("ResultScreen.ActionOnOkClick");
 			Assert.Equal(GameState.GameScreen.MainMenu, GameState.Instance.CurrentGameScreen);
+			Assert.Equal(score + points, GameState.Instance.Player.PlayerScore);
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (hold what is set; play nothing; a one-shot prints "[Audio] source: clip").
+// Stand-in for Unity's UnityEngine.AudioSource and AudioClip (hold what is set; play nothing; Play and a one-shot print "[Audio] source: clip").
 namespace UnityEngine
 {
 	public class AudioClip : Object
@@ -27,6 +27,7 @@ namespace UnityEngine
 		{
 			if (clip != null)
 			{
+				Debug.Log("[Audio] " + name + ": " + clip.name);
 				playingUntil = loop ? float.MaxValue : Time.time + clip.length - time;
 			}
 		}

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.AndroidJavaObject and AndroidJavaClass (no Java VM: each call prints one line and answers a new proxy object or the default).
 namespace UnityEngine
 {
-	public class AndroidJavaObject
+	public class AndroidJavaObject : System.IDisposable
 	{
 		public string className;
 
@@ -33,6 +33,10 @@ namespace UnityEngine
 		public T GetStatic<T>(string fieldName)
 		{
 			return Answer<T>(className + ".GetStatic", fieldName);
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 

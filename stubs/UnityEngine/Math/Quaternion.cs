@@ -77,6 +77,27 @@ namespace UnityEngine
 			return d >= 359.99995 ? 0f : (float)d;
 		}
 
+		// Turns from toward to by at most maxDegreesDelta degrees, along the shorter way (spherical interpolation).
+		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+		{
+			double dot = from.x * to.x + from.y * to.y + from.z * to.z + from.w * to.w;
+			if (dot < 0.0)
+			{
+				to = new Quaternion(-to.x, -to.y, -to.z, -to.w);
+				dot = -dot;
+			}
+			double half = Math.Acos(Math.Min(dot, 1.0));
+			double angle = half * 360.0 / Math.PI;
+			if (angle < 1e-4 || maxDegreesDelta >= angle)
+			{
+				return to;
+			}
+			double t = maxDegreesDelta / angle;
+			double a = Math.Sin((1.0 - t) * half) / Math.Sin(half);
+			double b = Math.Sin(t * half) / Math.Sin(half);
+			return new Quaternion((float)(a * from.x + b * to.x), (float)(a * from.y + b * to.y), (float)(a * from.z + b * to.z), (float)(a * from.w + b * to.w));
+		}
+
 		public static Quaternion Inverse(Quaternion q)
 		{
 			float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;

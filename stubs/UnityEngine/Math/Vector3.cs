@@ -111,26 +111,6 @@ namespace UnityEngine
 			return direction - 2f * Dot(normal, direction) * normal;
 		}
 
-		// Turns the direction of current towards target by at most maxRadiansDelta and moves its
-		// length towards target's by at most maxMagnitudeDelta (negative deltas turn / move away).
-		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-		{
-			float fromLength = current.magnitude;
-			float toLength = target.magnitude;
-			float length = toLength;
-			if (Math.Abs(toLength - fromLength) > maxMagnitudeDelta)
-			{
-				length = fromLength + Math.Sign(toLength - fromLength) * maxMagnitudeDelta;
-			}
-			if (fromLength < 1e-6f || toLength < 1e-6f)
-			{
-				return MoveTowards(current, target, maxMagnitudeDelta);
-			}
-			float angle = Angle(current, target) * Mathf.Deg2Rad;
-			float turn = Math.Max(Math.Min(angle, maxRadiansDelta), angle - Mathf.PI);
-			return TurnDirection(current / fromLength, target / toLength, angle, turn) * length;
-		}
-
 		// Interpolates direction by angle and length linearly.
 		public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
 		{

@@ -16,5 +16,11 @@ namespace UnityEngine
 		{
 			isPlaying = false;
 		}
+
+		// Nothing is simulated: a system has live particles while it plays.
+		public bool IsAlive(bool withChildren)
+		{
+			return isPlaying;
+		}
 	}
 }
