@@ -91,7 +91,13 @@ public class LevelPartsTests
 				Assert.False(ghost.GetComponent<Rigidbody>().isKinematic);
 				Assert.InRange(Vector3.Distance(ghost.GetComponent<Rigidbody>().velocity, own.Force * Time.fixedDeltaTime), 0f, 360f * Time.fixedDeltaTime);
 				Assert.Equal(match.MatchData.PlayerCreated.PlayerAvatarUrl, ghost.GetComponentInChildren<UnityEngine.UI.Image>().sprite.name);
-				run.Wait(5f);
+				// A ghost at rest beside the box fades at once and is gone two seconds later.
+				GameObject resting = new GameObject("RestingGhost", typeof(MeshRenderer));
+				resting.transform.position = room.WinBox.transform.position + new Vector3(1f, 0f, 0f);
+				resting.AddComponent<FadeOutShadowBall>();
+				run.Wait(2.1f);
+				Assert.True(resting == null);
+				run.Wait(3f);
 				Assert.True(ghost == null);
 			}
 			finally
@@ -158,10 +164,12 @@ public class LevelPartsTests
 			StartFirstBotRound(run, out room);
 			LevelObject door = Obstacle(Child(room.Root.transform, "Door"), "animateByTrigger", true, "move", true, "movingSpeed", 1f, "triggerMoveAnimation", LevelObject.TriggerAnimation.ToTargetPoint);
 			LevelObject mill = Obstacle(Child(room.Root.transform, "Mill"), "rotateAroundPivot", true, "rotationSpeed", 90f);
+			LevelObject gate = Obstacle(Child(room.Root.transform, "Gate"), "animateByTrigger", true, "rotateAroundPivot", true, "rotationSpeed", 90f,
+				"rotationDirection", LevelObject.RotationDirection.Right, "triggerRotationAnimation", LevelObject.TriggerAnimation.Endless);
 			GameObject switchPrefab = new GameObject("SwitchPrefab", typeof(Switch));
 			switchPrefab.GetComponent<Switch>().SwitchOn = Child(switchPrefab.transform, "On").gameObject;
-			SwitchTrigger lever = Part<SwitchTrigger>(room.Root.transform, "newSwitchPrefab", switchPrefab, "targetObject", new[] { door }, "triggerDeactivationTime", 2);
-			Transform doorBody = door.transform.parent.Find("Obstacle"), millBody = mill.transform.parent.Find("Obstacle");
+			SwitchTrigger lever = Part<SwitchTrigger>(room.Root.transform, "newSwitchPrefab", switchPrefab, "targetObject", new[] { door, gate }, "triggerDeactivationTime", 2);
+			Transform doorBody = door.transform.parent.Find("Obstacle"), millBody = mill.transform.parent.Find("Obstacle"), gateBody = gate.transform.parent.Find("Obstacle");
 			run.Wait(5.5f);
 
 			Assert.NotEqual(0f, millBody.localEulerAngles.z);
@@ -172,11 +180,15 @@ public class LevelPartsTests
 			Assert.True(on.activeSelf);
 			run.Wait(1f);
 			Assert.InRange(doorBody.position.y, 0.9f, 1.1f);
+			Assert.InRange(gateBody.localEulerAngles.z, 268f, 272f);
 			run.Wait(1.5f);
 			Assert.False(on.activeSelf);
 			Assert.InRange(doorBody.position.y, 1.4f, 1.6f);
+			// The gate turned clockwise for two seconds and turns back the same way at the same speed.
+			Assert.InRange(gateBody.localEulerAngles.z, 223f, 227f);
 			run.Wait(2f);
 			Assert.Equal(0f, doorBody.position.y, 3);
+			Assert.Equal(0f, gateBody.localEulerAngles.z);
 
 			room.Hit(ball.gameObject);
 			run.Wait(4.1f);

@@ -126,6 +126,34 @@ public class LevelTests
 		}
 	}
 
+	// A picker that hands back the loaded level with another variance (it writes it on the shared level) gets that variance
+	// loaded; a category with two solved levels and fewer other candidates than its fixed pick falls back to a pick from all.
+	[Fact]
+	public void ThePickedVarianceIsLoadedAndAShortCategoryListFallsBackToAPickFromAll()
+	{
+		using (GameRun run = new GameRun(ReturningPlayer(0)))
+		{
+			run.Wait(3f);
+			Level loaded = LevelController.Instance.GetCurrentLoadedLevel();
+			Assert.Equal("Level_001_1", Application.loadedLevelName);
+			loaded.CurrentVariance = 2;
+			LevelController.Instance.LoadLevel(loaded.LevelPosition, 2, loaded.CurrentDifficultLevel);
+			run.Wait(1f);
+			Assert.Equal("Level_001_2", Application.loadedLevelName);
+
+			Level[] newDawn = LevelController.Instance.GetLevelListByCategory(Category.NewDawn).ToArray();
+			foreach (Level level in newDawn) level.CurrentLevelStatus = Status.Locked;
+			newDawn[0].CurrentLevelStatus = newDawn[1].CurrentLevelStatus = Status.Done;
+			newDawn[0].SetLevelAsSolved(1);
+			newDawn[1].SetLevelAsSolved(1);
+			newDawn[2].CurrentLevelStatus = Status.Unlocked;
+			LevelController.Instance.LoadLevel(newDawn[2].LevelPosition, 1, newDawn[2].CurrentDifficultLevel);
+			LevelController.Instance.PreLoadLevel(Category.NewDawn);
+			run.Wait(1f);
+			Assert.Equal(Category.NewDawn, LevelController.Instance.GetCurrentLoadedLevel().CurrentLevelCategory);
+		}
+	}
+
 	[Fact]
 	public void LevelProgressIsConvertedOnceThenSavedAndLoaded()
 	{

@@ -145,6 +145,14 @@ public class PlayersTests
 			run.Tap("LoadMoreNotificationItem.ActionLoadMore");
 			Assert.Equal(12, Object.FindObjectsOfType<NotificationItemData>().Length);
 			Assert.Null(Object.FindObjectOfType<LoadMoreNotificationItem>());
+
+			// A list request that finds no server does not hold up the next one.
+			string server = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+			System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+			ServerCommunicationController.Instance.GetFinishedMatches();
+			run.Wait(0.5f);
+			System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			Assert.Equal(11, MatchTests.ServerMatches(run).Count);
 		}
 	}
 

@@ -30,7 +30,7 @@ public class SettingsTests
 			Assert.False(SoundController.Instance.IsMusicOn);
 			Assert.False(SoundController.Instance.IsSoundOn);
 			Assert.Null(Source("musicAudioSource").clip);
-			run.Tap("SoundController.EnableMusic");
+			Assert.Contains("[Audio] musicAudioSource: menu_music", Output(run, "SoundController.EnableMusic"));
 			Assert.Equal("menu_music", Source("musicAudioSource").clip.name);
 		}
 	}
@@ -148,6 +148,9 @@ public class SettingsTests
 			run.Tap("ResultScreen.ActionOnOkClick");
 			run.Tap("SoundController.DisableSound");
 			InviteController.Instance.SetInvitingPlayer("1");
+			// Two opponents without Facebook accounts.
+			FriendsController.Instance.AddNewPlayer(new PlayerPackage(string.Empty, "901", "Bea", "-1", false, 0, 0));
+			FriendsController.Instance.AddNewPlayer(new PlayerPackage(string.Empty, "902", "Cal", "-1", false, 0, 0));
 			state = GameState.Instance.GetJSON().ToString();
 			levels = LevelController.Instance.GetJSON(LevelController.LevelDifficulty.Easy).ToString();
 			energy = EnergyController.Instance.GetActiveEnergySlots();
@@ -161,6 +164,8 @@ public class SettingsTests
 			Assert.Equal(levels, LevelController.Instance.GetJSON(LevelController.LevelDifficulty.Easy).ToString());
 			Assert.Equal(energy, EnergyController.Instance.GetActiveEnergySlots());
 			Assert.False(SoundController.Instance.IsSoundOn);
+			Assert.Contains(FriendsController.Instance.Foes, foe => foe.PlayerId == "901");
+			Assert.Contains(FriendsController.Instance.Foes, foe => foe.PlayerId == "902");
 			run.Wait(3f);
 			Assert.Contains("UserInviteAccept", Output(run, "GuiController.OpenMainMenuScreen", "wait 0.1"));
 		}

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class StartTests
@@ -7,9 +9,10 @@ public class StartTests
 	{
 		string playerId;
 		string dataDir;
+		string token;
 		using (GameRun run = new GameRun())
 		{
-			run.Wait(3f);
+			token = Regex.Match(GameRun.Output(() => run.Wait(3f)), "\"token\":\"(\\w+)\"").Groups[1].Value;
 			playerId = GameState.Instance.Player.PlayerId;
 			dataDir = run.DataDir;
 			Assert.False(string.IsNullOrEmpty(playerId));
@@ -19,9 +22,12 @@ public class StartTests
 			run.Tap("TutorialController.ActionSkipTutorialStep");
 			run.Wait(2f);
 		}
+		// The token that the server gave at the registration, kept as a guest registration keeps it: the next start logs in
+		// with it.
+		File.AppendAllText(Path.Combine(dataDir, "PlayerPrefs.txt"), "s\tLoginToken\t" + token + "\n");
 		using (GameRun run = new GameRun(dataDir))
 		{
-			run.Wait(3f);
+			Assert.Contains("Token is valid", GameRun.Output(() => run.Wait(3f)));
 			Assert.Equal(playerId, GameState.Instance.Player.PlayerId);
 			Assert.True(ServerCommunicationController.Instance.IsLoggedIn);
 			Assert.Equal(GameState.GameScreen.MainMenu, GameState.Instance.CurrentGameScreen);

@@ -15,7 +15,9 @@ public class TutorialTests
 	{
 		using (GameRun run = new GameRun())
 		{
-			run.Wait(4f);
+			run.Wait(1.2f);
+			new LevelRoom();
+			run.Wait(2.8f);
 			Assert.Equal(GameState.GameScreen.Tutorial, GameState.Instance.CurrentGameScreen);
 			Assert.True(Loaded("Level_Tutorial_01"));
 			Assert.True(Active<TutorialPopup>());
@@ -28,10 +30,18 @@ public class TutorialTests
 
 			run.Tap("TutorialSkipButton.ActionSkipTutorial");
 			Assert.True(TutorialController.Instance.IsTutorialWasShown());
-			run.Wait(2f);
+			// While the next level loads: the overlay is asked to fade again as it waits to fade out, and the player taps
+			// the play area.
+			run.Wait(0.3f);
+			run.Tap("GuiController.FadeOverlayInOut");
+			Input.SetMouseButton(0, true);
+			run.Wait(0.1f);
+			Input.SetMouseButton(0, false);
+			run.Wait(1.5f);
 			Assert.False(Loaded("Level_Tutorial_01"));
 			Assert.True(Loaded("Level_Tutorial_02"));
 			run.Wait(2f);
+			Assert.False(GuiController.Instance.transform.Find("screenOverlay").gameObject.activeSelf);
 			run.Tap("TutorialSkipButton.ActionSkipTutorial");
 			run.Wait(3f);
 			Assert.False(Loaded("Level_Tutorial_02"));
