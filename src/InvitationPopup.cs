@@ -145,7 +145,7 @@ public class InvitationPopup : MonoBehaviour
         // Paired with the unsubscribe in OnDisable so only an active popup reacts to screen
         // changes.
         GameState.OnGameScreenChanged += this.HandleOnGameScreenChanged;
-        this.StartCoroutine(this.AnimateIn());
+        this.StartCoroutine("AnimateIn");
     }
 
     private void OnDisable()
@@ -223,9 +223,7 @@ public class InvitationPopup : MonoBehaviour
 
     private void StartAnimateOut()
     {
-        // StopCoroutine with a new enumerator does not match the running AnimateIn, so that
-        // coroutine keeps running.
-        this.StopCoroutine(this.AnimateIn());
+        this.StopCoroutine("AnimateIn");
         this.StartCoroutine(this.AnimateOut());
     }
 
@@ -241,7 +239,7 @@ public class InvitationPopup : MonoBehaviour
 
         this.isAnimateIn = false;
         this.isAnimateOut = true;
-        this.StopCoroutine(this.AnimateIn());
+        this.StopCoroutine("AnimateIn");
         iTween.Stop(this.gameObject);
 
         yield return new WaitForSeconds(0.01f);

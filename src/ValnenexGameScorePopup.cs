@@ -73,7 +73,7 @@ public class ValnenexGameScorePopup : MonoBehaviour
         this.isAnimateOut = false;
         GameState.OnGameScreenChanged += HandleOnGameScreenChanged;
         
-        this.StartCoroutine(this.AnimateIn());
+        this.StartCoroutine("AnimateIn");
 	}
 
     private void OnDisable()
@@ -129,8 +129,7 @@ public class ValnenexGameScorePopup : MonoBehaviour
 
     private void StartAnimateOut()
     {
-        // StopCoroutine given a new iterator instance matches no running coroutine.
-        this.StopCoroutine(this.AnimateIn());
+        this.StopCoroutine("AnimateIn");
         this.StartCoroutine(this.AnimateOut());
     }
     
@@ -144,7 +143,7 @@ public class ValnenexGameScorePopup : MonoBehaviour
         isAnimateIn = false;
         isAnimateOut = true;
 
-        this.StopCoroutine(this.AnimateIn());
+        this.StopCoroutine("AnimateIn");
         iTween.Stop(this.gameObject);
         yield return new WaitForSeconds(0.01f);
 

@@ -18,8 +18,8 @@ public sealed class GameRun : IDisposable
 		DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		PlayerLoop.Reset();
-		// A new start of the program begins with no handlers on the game's static events (the last run's destroyed
-		// components, e.g. BallController subscribing in Awake for the program's life, would still answer).
+		// A new start of the program begins with no handlers on the game's static events (the handlers that the last run's
+		// test added, or that a destroyed component left, would still answer).
 		foreach (Type type in typeof(GameState).Assembly.GetTypes())
 			foreach (EventInfo e in type.GetEvents(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
 				type.GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
