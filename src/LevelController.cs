@@ -107,14 +107,14 @@ public class LevelController : MonoBehaviour
         var levels = GetLevelListByDifficulty(difficulty);
         var jsonData = new JSONObject();
 
-        var array = new JSONObject(JSONObject.Type.ARRAY);
+        var jsonLevels = new JSONObject(JSONObject.Type.ARRAY);
 
         foreach (var level in levels)
         {
-            array.Add(level.GetJSON());
+            jsonLevels.Add(level.GetJSON());
         }
 
-        jsonData.AddField("levels", array);
+        jsonData.AddField("levels", jsonLevels);
 
         return jsonData;
     }
@@ -702,20 +702,20 @@ public class LevelController : MonoBehaviour
     {
         var levels = GetLevelListByDifficulty(difficulty);
 
-        var tempLevels = new List<Level>();
+        var playableLevels = new List<Level>();
 
         for (int i = 0; i < levels.Count; i++)
         {
             if (levels[i].CurrentLevelStatus != Level.LevelStatus.Locked &&
                 levels[i].CurrentLevelStatus != Level.LevelStatus.Facebook)
             {
-                tempLevels.Add(levels[i]);
+                playableLevels.Add(levels[i]);
             }
         }
 
-        if (tempLevels.Count > 0)
+        if (playableLevels.Count > 0)
         {
-            var level = GetNewLevel(tempLevels, Random.Range(0, tempLevels.Count));
+            var level = GetNewLevel(playableLevels, Random.Range(0, playableLevels.Count));
             // Random.Range with ints excludes the maximum, so the variance is 1, 2 or 3.
             level.CurrentVariance = Random.Range(1, 4);
             return level;
@@ -728,20 +728,20 @@ public class LevelController : MonoBehaviour
     {
         var levels = GetLevelListByCategory(category);
 
-        var tempLevels = new List<Level>();
+        var playableLevels = new List<Level>();
 
         for (int i = 0; i < levels.Count; i++)
         {
             if (levels[i].CurrentLevelStatus != Level.LevelStatus.Locked &&
                 levels[i].CurrentLevelStatus != Level.LevelStatus.Facebook)
             {
-                tempLevels.Add(levels[i]);
+                playableLevels.Add(levels[i]);
             }
         }
 
-        if (tempLevels.Count > 0)
+        if (playableLevels.Count > 0)
         {
-            var level = GetNewLevel(tempLevels, Random.Range(0, tempLevels.Count));
+            var level = GetNewLevel(playableLevels, Random.Range(0, playableLevels.Count));
             level.CurrentVariance = Random.Range(1, 4);
             return level;
         }
@@ -777,16 +777,16 @@ public class LevelController : MonoBehaviour
     /// </summary>
     public void LoadLevelForScreenshot(int lastLevel, int newLevel)
     {
-        string s = "Level_" + lastLevel.ToString("D3") + "_1";
+        string sceneName = "Level_" + lastLevel.ToString("D3") + "_1";
 
-        if (!string.IsNullOrEmpty(s))
+        if (!string.IsNullOrEmpty(sceneName))
         {
-            SceneManager.UnloadSceneAsync(s);
+            SceneManager.UnloadSceneAsync(sceneName);
         }
 
-        s = "Level_" + newLevel.ToString("D3") + "_1";
+        sceneName = "Level_" + newLevel.ToString("D3") + "_1";
 
-        SceneManager.LoadScene(s, LoadSceneMode.Additive);
+        SceneManager.LoadScene(sceneName, LoadSceneMode.Additive);
     }
 
     /// <summary>
@@ -864,15 +864,15 @@ public class LevelController : MonoBehaviour
     {
         var levels = GetLevelListByCategory(levelCategory);
 
-        int levelPos = 1;
+        int positionInCategory = 1;
         foreach (Level level in levels)
         {
             if (level.LevelPosition == levelPosition)
             {
-                return levelPos;
+                return positionInCategory;
             }
 
-            levelPos += 1;
+            positionInCategory += 1;
         }
 
         return 0;
@@ -882,15 +882,15 @@ public class LevelController : MonoBehaviour
     {
         var levels = GetLevelListByCategory(levelCategory);
 
-        int levelPos = 1;
+        int positionInCategory = 1;
         foreach (Level level in levels)
         {
             if (level.LevelNumber == levelNumber)
             {
-                return levelPos;
+                return positionInCategory;
             }
 
-            levelPos += 1;
+            positionInCategory += 1;
         }
 
         return 0;
@@ -925,8 +925,8 @@ public class LevelController : MonoBehaviour
     public void UnlockFacebookLevel()
     {
         UnlockFacebookLevel(EasyLevels, Level.LevelStatus.Unlocked);
-        int done = Instance.GetLevelDone();
-        if (done > 17)
+        int doneLevelCount = Instance.GetLevelDone();
+        if (doneLevelCount > 17)
         {
             UnlockFacebookLevel(MediumLevels, Level.LevelStatus.Unlocked);
         }
@@ -935,7 +935,7 @@ public class LevelController : MonoBehaviour
             UnlockFacebookLevel(MediumLevels, Level.LevelStatus.Locked);
         }
 
-        if (done > 45)
+        if (doneLevelCount > 45)
         {
             UnlockFacebookLevel(HardLevels, Level.LevelStatus.Unlocked);
         }
@@ -1164,11 +1164,11 @@ public class LevelController : MonoBehaviour
         PlayerPackage.OnGameScoreChanged -= HandleOnGameScoreChanged;
     }
 
-    void CheckLevelsForPerfectState(ref List<Level> levels, List<int> levelList)
+    void CheckLevelsForPerfectState(ref List<Level> levels, List<int> perfectLevelNumbers)
     {
         foreach (var level in levels)
         {
-            if (!levelList.Contains(level.LevelNumber))
+            if (!perfectLevelNumbers.Contains(level.LevelNumber))
             {
                 continue;
             }
@@ -1372,16 +1372,16 @@ public class LevelController : MonoBehaviour
     /// </summary>
     private void UnlockFirstThreeLevelsAfterUnlockCategory(LevelCategory levelCategory)
     {
-        var list = GetLevelListByCategory(levelCategory);
+        var levels = GetLevelListByCategory(levelCategory);
 
-        var count = 0;
-        foreach (var level in list)
+        var unlockedCount = 0;
+        foreach (var level in levels)
         {
             if (level.CurrentLevelStatus == Level.LevelStatus.Locked)
             {
-                count += 1;
+                unlockedCount += 1;
                 level.CurrentLevelStatus = Level.LevelStatus.Unlocked;
-                if (count == 3)
+                if (unlockedCount == 3)
                 {
                     return;
                 }
@@ -1486,11 +1486,11 @@ public class LevelController : MonoBehaviour
                     // Index i maps to (LevelCategory)i, the order SaveValues writes.
                     if (loadedUnlockedCategories.IsArray)
                     {
-                        var count = 0;
+                        var categoryIndex = 0;
                         foreach (var categoryIsUnlocked in loadedUnlockedCategories.list)
                         {
-                            isCategoryUnlocked[count] = categoryIsUnlocked.b;
-                            count += 1;
+                            isCategoryUnlocked[categoryIndex] = categoryIsUnlocked.b;
+                            categoryIndex += 1;
                         }
                     }
                 }
@@ -1528,15 +1528,15 @@ public class LevelController : MonoBehaviour
     /// </summary>
     private void ConvertLevelUnlock()
     {
-        var levelDone = GetLevelDone();
+        var doneLevelCount = GetLevelDone();
         isCategoryUnlocked[0] = true;
 
-        if (levelDone > 17)
+        if (doneLevelCount > 17)
         {
             isCategoryUnlocked[2] = true;
         }
 
-        if (levelDone > 45)
+        if (doneLevelCount > 45)
         {
             isCategoryUnlocked[4] = true;
         }
@@ -1565,9 +1565,9 @@ public class LevelController : MonoBehaviour
                 var levels = GetLevelListByCategory((LevelCategory)i);
 
                 var foundUnlockedLevels = 0;
-                for (int levelCount = 0; levelCount < levels.Count; levelCount++)
+                for (int levelIndex = 0; levelIndex < levels.Count; levelIndex++)
                 {
-                    if (levels[levelCount].CurrentLevelStatus == Level.LevelStatus.Unlocked)
+                    if (levels[levelIndex].CurrentLevelStatus == Level.LevelStatus.Unlocked)
                     {
                         foundUnlockedLevels += 1;
                     }
@@ -1644,14 +1644,14 @@ public class LevelController : MonoBehaviour
         PlayerPrefs.SetString("mediumLevels", GetJSON(LevelDifficulty.Medium).ToString());
         PlayerPrefs.SetString("hardLevels", GetJSON(LevelDifficulty.Hard).ToString());
 
-        var loadedUnlockedCategories = new JSONObject(JSONObject.Type.ARRAY);
+        var unlockedCategories = new JSONObject(JSONObject.Type.ARRAY);
 
         for (int i = 0; i < isCategoryUnlocked.Length; i++)
         {
-            loadedUnlockedCategories.Add(isCategoryUnlocked[i]);
+            unlockedCategories.Add(isCategoryUnlocked[i]);
         }
 
-        PlayerPrefs.SetString("unlockedCategories", loadedUnlockedCategories.ToString());
+        PlayerPrefs.SetString("unlockedCategories", unlockedCategories.ToString());
         PlayerPrefs.SetInt("firstTimePerfectLevelSyncDone", FirstTimePerfectLevelSyncDone ? 1 : 0);
     }
 
