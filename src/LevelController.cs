@@ -1511,7 +1511,7 @@ public class LevelController : MonoBehaviour
             {
                 PlayerPrefs.SetInt("IsLevelConvertionDone", 1);
                 SetCategoryLevelCounts();
-                isCategoryUnlocked[0] = true;
+                isCategoryUnlocked[(int)LevelCategory.NewDawn] = true;
             }
             else
             {
@@ -1529,19 +1529,19 @@ public class LevelController : MonoBehaviour
     private void ConvertLevelUnlock()
     {
         var doneLevelCount = GetLevelDone();
-        isCategoryUnlocked[0] = true;
+        isCategoryUnlocked[(int)LevelCategory.NewDawn] = true;
 
         if (doneLevelCount > 17)
         {
-            isCategoryUnlocked[2] = true;
+            isCategoryUnlocked[(int)LevelCategory.Sunset] = true;
         }
 
         if (doneLevelCount > 45)
         {
-            isCategoryUnlocked[4] = true;
+            isCategoryUnlocked[(int)LevelCategory.DarkestNight] = true;
         }
-        isCategoryUnlocked[1] = GameState.Instance.Player.PlayerScore >= GetPointsForLevelCategory(LevelCategory.EndlessPaths);
-        isCategoryUnlocked[3] = GameState.Instance.Player.PlayerScore >= GetPointsForLevelCategory(LevelCategory.TheAncientCube);
+        isCategoryUnlocked[(int)LevelCategory.EndlessPaths] = GameState.Instance.Player.PlayerScore >= GetPointsForLevelCategory(LevelCategory.EndlessPaths);
+        isCategoryUnlocked[(int)LevelCategory.TheAncientCube] = GameState.Instance.Player.PlayerScore >= GetPointsForLevelCategory(LevelCategory.TheAncientCube);
         CheckUnlockOfNewCategories();
 
         PlayerPrefs.SetInt("IsLevelConvertionDone", 1);
@@ -1549,10 +1549,10 @@ public class LevelController : MonoBehaviour
 
     private void CheckUnlockOfNewCategories()
     {
-        if (isCategoryUnlocked[1])
+        if (isCategoryUnlocked[(int)LevelCategory.EndlessPaths])
             UnlockFirstThreeLevelsAfterUnlockCategory(LevelCategory.EndlessPaths);
 
-        if (isCategoryUnlocked[3])
+        if (isCategoryUnlocked[(int)LevelCategory.TheAncientCube])
             UnlockFirstThreeLevelsAfterUnlockCategory(LevelCategory.TheAncientCube);
     }
 
