@@ -1050,24 +1050,24 @@ public class LevelController : MonoBehaviour
     /// </summary>
     private Level GetNewLevel(List<Level> levelList, int index)
     {
-        Level tempLevel = levelList[index];
+        Level pickedLevel = levelList[index];
         if (currentLoadedLevel != null)
         {
-            if (tempLevel.LevelPosition == currentLoadedLevel.LevelPosition &&
-                tempLevel.CurrentDifficultLevel == currentLoadedLevel.CurrentDifficultLevel)
+            if (pickedLevel.LevelPosition == currentLoadedLevel.LevelPosition &&
+                pickedLevel.CurrentDifficultLevel == currentLoadedLevel.CurrentDifficultLevel)
             {
                 if (levelList.Count > index + 1)
                 {
-                    tempLevel = levelList[index + 1];
+                    pickedLevel = levelList[index + 1];
                 }
                 else if ((index - 1) >= 0)
                 {
-                    tempLevel = levelList[index - 1];
+                    pickedLevel = levelList[index - 1];
                 }
             }
         }
 
-        return tempLevel;
+        return pickedLevel;
     }
 
     private int GetLevelNumberByPositionAndDifficulty(int position, LevelDifficulty levelDifficulty)
