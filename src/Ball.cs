@@ -30,8 +30,8 @@ public class Ball : MonoBehaviour
 
         if (ballTextures.Length > 0)
         {
-            int nr = Random.Range(0, ballTextures.Length);
-            myRenderer.material.SetTexture("_Diffuse", ballTextures[nr]);
+            int textureIndex = Random.Range(0, ballTextures.Length);
+            myRenderer.material.SetTexture("_Diffuse", ballTextures[textureIndex]);
         }
 
         isActive = true;

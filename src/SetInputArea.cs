@@ -68,11 +68,11 @@ public class SetInputArea : MonoBehaviour
         Id = InputController.GetNewInputAreaId();
 
         //if canvas already exists (creating bug red cross), destroy it
-        Canvas canvasExists = GetComponentInChildren<Canvas>();
-        if (canvasExists != null)
+        Canvas existingCanvas = GetComponentInChildren<Canvas>();
+        if (existingCanvas != null)
         {
             // Removes an existing child canvas so only the one added below remains.
-            Destroy(canvasExists);
+            Destroy(existingCanvas);
         }
 
         //add canvas to input area
