@@ -187,7 +187,7 @@ public class EnergyBar : MonoBehaviour
 
 		if (slots == 0) {
 			this.energySlotCounterBackgroundImage.sprite = this.energySlotCounterBackgroundEmptySprite;
-			this.emptyEnergyFx = Instantiate(FxController.Instance.EmptyEnergyFxResource, this.energyActiveSlotCounterText.transform.position, FxController.Instance.EmptyEnergyFxResource.transform.rotation) as GameObject;
+			this.emptyEnergyFx = Instantiate(FxController.Instance.EmptyEnergyFxResource, this.energyActiveSlotCounterText.transform.position, FxController.Instance.EmptyEnergyFxResource.transform.rotation);
 			this.emptyEnergyFx.transform.SetParent(this.energyActiveSlotCounterText.transform);
 			this.emptyEnergyFx.transform.localScale = Vector3.one;
 			this.emptyEnergyFx.transform.localPosition = Vector3.zero;
@@ -210,7 +210,7 @@ public class EnergyBar : MonoBehaviour
 			else {
 				// Example: going from 3 to 2 slots plays the removal effect on slot 3 (i = 2).
 				if ((i + 1) == this.lastActiveEnergySlots) {
-					this.removeEnergyFx = Instantiate(FxController.Instance.RemoveEnergyFxResource, this.energySlots[i].transform.position, FxController.Instance.RemoveEnergyFxResource.transform.rotation) as GameObject;
+					this.removeEnergyFx = Instantiate(FxController.Instance.RemoveEnergyFxResource, this.energySlots[i].transform.position, FxController.Instance.RemoveEnergyFxResource.transform.rotation);
 					this.removeEnergyFx.transform.SetParent(this.energySlotCounterBackgroundImage.transform);
 					this.removeEnergyFx.transform.localScale = Vector3.one;
 				}
@@ -265,7 +265,7 @@ public class EnergyBar : MonoBehaviour
 		energySlot.transform.localScale = Vector3.one * 0.001f;
 		SetEnergySlotSprite(energySlotSprite, energySlotFullSprite);
 		iTween.ScaleTo(energySlot, iTween.Hash("scale", Vector3.one , "time", 0.2f, "easetype", iTween.EaseType.easeOutBack));
-		this.addEnergyFx = Instantiate(FxController.Instance.AddEnergyFxResource, energySlot.transform.position, FxController.Instance.AddEnergyFxResource.transform.rotation) as GameObject;
+		this.addEnergyFx = Instantiate(FxController.Instance.AddEnergyFxResource, energySlot.transform.position, FxController.Instance.AddEnergyFxResource.transform.rotation);
 
 		// After the tween time, the tween is stopped and the scale is forced to one, so an
 		// interrupted tween cannot leave the slot part-scaled.
