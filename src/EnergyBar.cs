@@ -255,7 +255,7 @@ public class EnergyBar : MonoBehaviour
 		energySlot.sprite = energySlotSprite;
 	}
 
-	private IEnumerator PlayScaleTweenAnimation(GameObject energySlot, Image energySlotSprite)
+	private IEnumerator PlayScaleTweenAnimation(GameObject energySlot, Image energySlotImage)
 	{
 		//first reset saved delta value or it will not be able to scale now in iTween
 		iTween.Stop(energySlot);
@@ -263,7 +263,7 @@ public class EnergyBar : MonoBehaviour
 
 		//reset the scale
 		energySlot.transform.localScale = Vector3.one * 0.001f;
-		SetEnergySlotSprite(energySlotSprite, energySlotFullSprite);
+		SetEnergySlotSprite(energySlotImage, energySlotFullSprite);
 		iTween.ScaleTo(energySlot, iTween.Hash("scale", Vector3.one , "time", 0.2f, "easetype", iTween.EaseType.easeOutBack));
 		this.addEnergyFx = Instantiate(FxController.Instance.AddEnergyFxResource, energySlot.transform.position, FxController.Instance.AddEnergyFxResource.transform.rotation);
 
