@@ -269,10 +269,10 @@ public class FriendsController : MonoBehaviour {
 
             if (index != -1)
             {
-                PlayerPackage PLayerInList = userList[index];
+                PlayerPackage playerInList = userList[index];
                 // The number is read as a float and cast, so any fraction is truncated.
-                PLayerInList.GoldenShotsCount = (int)entry.GetField("golden_shots").n;
-                userList[index] = PLayerInList;
+                playerInList.GoldenShotsCount = (int)entry.GetField("golden_shots").n;
+                userList[index] = playerInList;
             }
         }
     }
@@ -1122,14 +1122,14 @@ public class MatchDataPackage {
 
         JSONObject playerCreated = new JSONObject();
         playerCreated.AddField("player_data", PlayerCreated.GetJSON());
-        JSONObject tries = new JSONObject(JSONObject.Type.ARRAY);
+        JSONObject triesCreated = new JSONObject(JSONObject.Type.ARRAY);
 
         foreach (TryPackage tryPackage in PlayerCreatedTries)
         {
-            tries.Add(tryPackage.GetJSON());
+            triesCreated.Add(tryPackage.GetJSON());
         }
 
-        playerCreated.AddField("tries", tries);
+        playerCreated.AddField("tries", triesCreated);
         // Time is -1 while that player has not played.
         playerCreated.AddField("time", PlayerCreatedTime);
         jsonData.AddField("player_created", playerCreated);
@@ -1140,14 +1140,14 @@ public class MatchDataPackage {
 
         JSONObject playerJoined = new JSONObject();
         playerJoined.AddField("player_data", PlayerJoined.GetJSON());
-        JSONObject tries1 = new JSONObject(JSONObject.Type.ARRAY);
+        JSONObject triesJoined = new JSONObject(JSONObject.Type.ARRAY);
 
         foreach (TryPackage tryPackage in PlayerJoinedTries)
         {
-            tries1.Add(tryPackage.GetJSON());
+            triesJoined.Add(tryPackage.GetJSON());
         }
 
-        playerJoined.AddField("tries", tries1);
+        playerJoined.AddField("tries", triesJoined);
         playerJoined.AddField("time", PlayerJoinedTime);
         jsonData.AddField("player_joined", playerJoined);
 
@@ -1196,10 +1196,10 @@ public class MatchDataPackage {
             }
 
             // -----------
-            JSONObject triesCreated = playerJoined.GetField("tries");
-            if (triesCreated != null && triesCreated.IsArray)
+            JSONObject triesJoined = playerJoined.GetField("tries");
+            if (triesJoined != null && triesJoined.IsArray)
             {
-                foreach (JSONObject entry in triesCreated.list)
+                foreach (JSONObject entry in triesJoined.list)
                 {
                     TryPackage newTryPackage = new TryPackage();
                     newTryPackage.ParseJSON(entry);
