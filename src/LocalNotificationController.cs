@@ -17,12 +17,12 @@ public class LocalNotificationController : MonoBehaviour
 
 	public int SetLocalNotification(string title, string message, int secondsFromNow)
 	{
-		int nid = -1;
+		int notificationId = -1;
 		if(EnableNotification)
 		{
-			nid = SA_Singleton<AndroidNotificationManager>.Instance.ScheduleLocalNotification(title, message, secondsFromNow);
+			notificationId = SA_Singleton<AndroidNotificationManager>.Instance.ScheduleLocalNotification(title, message, secondsFromNow);
 		}
-		return nid;
+		return notificationId;
 	}
 
 	public void DeleteNotificationByID(int id)
@@ -62,8 +62,8 @@ public class LocalNotificationController : MonoBehaviour
 		if (notificationid != -1)
 		{
 			AnalyticsController.Instance.LogEvent("OpenWithLocalNotification");
-			com.adjust.sdk.AdjustEvent event_ = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN");
-			Adjust.trackEvent(event_);
+			com.adjust.sdk.AdjustEvent adjustEvent = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN");
+			Adjust.trackEvent(adjustEvent);
 		}
 		DeleteAllAndroidNotifications();
 	}
@@ -131,22 +131,22 @@ public class LocalNotificationController : MonoBehaviour
 	{
 		AnalyticsController.Instance.LogEvent("OpenWithLocalNotification");
 
-		com.adjust.sdk.AdjustEvent event_ = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN");
-		Adjust.trackEvent(event_);
+		com.adjust.sdk.AdjustEvent adjustEvent = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN");
+		Adjust.trackEvent(adjustEvent);
 
 		DeleteOldIosNotifications();
 	}
 
 	private void HandleOnEnergySlotsChanged ()
 	{
-		// Despite the name, this counts empty slots: max minus active.
-		int activeSlots = EnergyController.Instance.GetMaxEnergySlots() - EnergyController.Instance.GetActiveEnergySlots();
-		if (activeSlots >= 2)
+		// This counts empty slots: max minus active.
+		int emptySlots = EnergyController.Instance.GetMaxEnergySlots() - EnergyController.Instance.GetActiveEnergySlots();
+		if (emptySlots >= 2)
 		{
 			// The current slot's remaining time plus a full duration per further slot. Example: 3
 			// empty, 120 s left, 600 s each gives 120 + 600*2 = 1320 s.
 			int notificationTime = EnergyController.Instance.GetCurrentRecoverEnergyDurationInSeconds()
-				+ EnergyController.Instance.GetFullRecoverEnergyDurationInSeconds() * (activeSlots - 1);
+				+ EnergyController.Instance.GetFullRecoverEnergyDurationInSeconds() * (emptySlots - 1);
 			
 			string title = ScriptLocalization.Get("Push.Local.FullEnergy.Title", false);
 			string description = ScriptLocalization.Get("Push.Local.FullEnergy.Description", false);
