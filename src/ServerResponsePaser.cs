@@ -22,14 +22,12 @@ public class ServerResponsePaser
 
 		JSONObject fieldStatus = jsonData.GetField ("status");
 		if (fieldStatus != null) {
-			int status = (int)fieldStatus.n;
-			serverResponse.Status = (ServerResponseStatus)status;
+			serverResponse.Status = (ServerResponseStatus)(int)fieldStatus.n;
 		}
 
 		JSONObject fieldUserId = jsonData.GetField ("user");
 		if (fieldUserId != null) {
-			string userId = fieldUserId.str;
-			DebugController.Log ("userID: " + userId);
+			DebugController.Log ("userID: " + fieldUserId.str);
 		}
 
 		JSONObject fieldToken = jsonData.GetField ("token");
