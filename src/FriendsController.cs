@@ -17,7 +17,7 @@ public class FriendsController : MonoBehaviour {
     [SerializeField]
     public List<string> ProcessedMatchesForResults; //List of processed matches, so we can check if we have updated the results
 
-    private List<Sprite> chachedPlayerImages;
+    private List<Sprite> cachedPlayerImages;
 
     #region UserData JSON Handling
 
@@ -655,7 +655,7 @@ public class FriendsController : MonoBehaviour {
 
     public List<Sprite> GetCachedPlayerImages()
     {
-        return chachedPlayerImages;
+        return cachedPlayerImages;
     }
     #endregion
 
@@ -774,8 +774,8 @@ public class FriendsController : MonoBehaviour {
 
     private void SetCachedPlayerImages()
     {
-        chachedPlayerImages = new List<Sprite>();
-        StartCoroutine(Helpers.GetCachedSprites(chachedPlayerImages));
+        cachedPlayerImages = new List<Sprite>();
+        StartCoroutine(Helpers.GetCachedSprites(cachedPlayerImages));
     }
 
     /// <summary>
