@@ -80,11 +80,11 @@ public class AgainstFriendsScreen : MonoBehaviour
 
     private void AddFriendsListItem(PlayerPackage friend)
     {
-        var tmpListItem = (GameObject)Instantiate(friendsListItem);
-        tmpListItem.transform.SetParent(friendsListContent.transform);
-        tmpListItem.transform.localScale = Vector3.one;
+        var listItem = Instantiate(friendsListItem);
+        listItem.transform.SetParent(friendsListContent.transform);
+        listItem.transform.localScale = Vector3.one;
 
-        FriendsListItem itemComponent = tmpListItem.GetComponent<FriendsListItem>();
+        FriendsListItem itemComponent = listItem.GetComponent<FriendsListItem>();
         itemComponent.ParseFriendsListData(friend, this);
     }
 
