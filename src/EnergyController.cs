@@ -96,7 +96,7 @@ public class EnergyController : MonoBehaviour {
 				}
 				
 				if (maxActiveEnergySlots == 6){
-					maxActiveEnergySlots = 4;
+					maxActiveEnergySlots = maxActiveEnergySlotsWithFacebook;
 				}
 			}
 			else{
