@@ -139,9 +139,9 @@ public class GameScoreAnimation : MonoBehaviour
 
 	void SetPosition(float yPos)
 	{
-		Vector3 temp = rectTransform.anchoredPosition;
-		temp.y = yPos;
-		rectTransform.anchoredPosition = temp;
+		Vector3 anchoredPosition = rectTransform.anchoredPosition;
+		anchoredPosition.y = yPos;
+		rectTransform.anchoredPosition = anchoredPosition;
 	}
 
 	/// <summary>
