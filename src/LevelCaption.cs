@@ -24,24 +24,24 @@ public class LevelCaption : MonoBehaviour
         levelsBkgImage.color = LevelController.Instance.DarkCategoryColors[(int)levelCategory];
         Rect rect = levelsBkgImage.rectTransform.rect;
         int levelCountOfCategory = LevelController.Instance.GetLevelCountOfCategory(levelCategory);
-        int num = 1;
+        int rowCount = 1;
         // This is a ceiling division that counts rows of 19 levels, for example 38 levels give 2
         // rows and 39 give 3.
         if (levelCountOfCategory % 19 == 0)
         {
-            num = levelCountOfCategory / 19;
+            rowCount = levelCountOfCategory / 19;
         }
         else
         {
-            num = levelCountOfCategory / 19 + 1;
+            rowCount = levelCountOfCategory / 19 + 1;
         }
-        float y = 50f;
+        float backgroundHeight = 50f;
         // Only exactly two rows get the taller 90-unit background; every other row count keeps 50.
-        if (num == 2)
+        if (rowCount == 2)
         {
-            y = 90f;
+            backgroundHeight = 90f;
         }
         levelsBkgImage.rectTransform.rect.Set(rect.x, rect.y, rect.width, rect.height);
-        levelsBkgImage.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, y);
+        levelsBkgImage.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, backgroundHeight);
     }
 }
