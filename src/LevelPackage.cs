@@ -284,7 +284,7 @@ public class LevelPackage : MonoBehaviour
         Vector3 eulerAngle = this.titleText.rectTransform.localEulerAngles;
         // Maps the aspect ratio (height/width) from 0.56..0.75 onto a tilt of 29..44 degrees,
         // clamped; e.g. 0.655 gives about 36.5 degrees.
-        eulerAngle.z = Mathf.Clamp(Helpers.FXLinear((float)Screen.height / (float)Screen.width, 0.56f, 0.75f, 29f, 44f, false), 29f, 44f);
+        eulerAngle.z = Mathf.Clamp(Helpers.FXLinear((float)Screen.height / Screen.width, 0.56f, 0.75f, 29f, 44f, false), 29f, 44f);
         this.titleText.rectTransform.localEulerAngles = eulerAngle;
         
         this.levelDoneCountText.text = LevelController.Instance.GetFinishedLevelCountOfCategory(this.currentLevelCategory) + "/" + LevelController.Instance.GetLevelCountOfCategory(this.currentLevelCategory);
