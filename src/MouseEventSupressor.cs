@@ -14,14 +14,14 @@ public class MouseEventSupressor : MonoBehaviour
 	void Start()
 	{
 		// Get function SetMouseMoved.
-		Assembly uie				= typeof(MonoBehaviour).Assembly;
-		System.Type t				= uie.GetType("UnityEngine.SendMouseEvents");
-		MethodInfo setMouseMoved	= t.GetMethod("SetMouseMoved", BindingFlags.NonPublic | BindingFlags.Static);
+		Assembly unityAssembly				= typeof(MonoBehaviour).Assembly;
+		System.Type sendMouseEventsType				= unityAssembly.GetType("UnityEngine.SendMouseEvents");
+		MethodInfo setMouseMoved	= sendMouseEventsType.GetMethod("SetMouseMoved", BindingFlags.NonPublic | BindingFlags.Static);
 		SetMouseMoved				= (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), setMouseMoved);
 
 		// Reset mouse state static member.
 		SetMouseMoved.Invoke();	
-		FieldInfo mHitField			= t.GetField("m_CurrentHit", BindingFlags.NonPublic | BindingFlags.Static);
+		FieldInfo mHitField			= sendMouseEventsType.GetField("m_CurrentHit", BindingFlags.NonPublic | BindingFlags.Static);
 		// Replaces the cached hit array with an empty one of the same element type.
 		mHitField.SetValue(null, System.Array.CreateInstance(mHitField.FieldType.GetElementType(), 0));
 	}
