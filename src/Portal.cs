@@ -12,7 +12,7 @@ public class Portal : MonoBehaviour
 
 	void Awake ()
 	{	
-		GameObject portal = GameObject.Instantiate (newPortalPrefab) as GameObject;
+		GameObject portal = GameObject.Instantiate (newPortalPrefab);
 		portal.transform.SetParent (portalParent);
 		portal.transform.localPosition = Vector3.zero;
 		

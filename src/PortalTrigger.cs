@@ -120,10 +120,10 @@ public class PortalTrigger : MonoBehaviour
 
     private void PlayHitFx()
     {
-        GameObject ps = (GameObject)Instantiate(FxController.Instance.BallHitPortalFxResource, transform.position, transform.rotation);
-        if (ps != null)
+        GameObject hitFx = Instantiate(FxController.Instance.BallHitPortalFxResource, transform.position, transform.rotation);
+        if (hitFx != null)
         {
-            ps.transform.SetParent(transform);
+            hitFx.transform.SetParent(transform);
         }
     }
 }

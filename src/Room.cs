@@ -24,7 +24,7 @@ public class Room : MonoBehaviour
 			
 			// instantiate stand alone controller
 			GameObject prefab = Resources.Load ("StandAloneController") as GameObject;
-			GameObject standAloneController = GameObject.Instantiate (prefab) as GameObject;
+			GameObject standAloneController = GameObject.Instantiate (prefab);
 			
 			StandAloneController standAloneControllerComponent = standAloneController.GetComponent<StandAloneController> ();
 			standAloneControllerComponent.StartLevelStandAlone (gameObject, Application.loadedLevelName);
