@@ -231,9 +231,9 @@ public class RemoteNotificationController : MonoBehaviour
 		ServerCommunicationController.Instance.DeactivatePush ();
 	}
 
-	void HandleActionCMDRegistrationResult (GP_GCM_RegistrationResult res)
+	void HandleActionCMDRegistrationResult (GP_GCM_RegistrationResult result)
 	{
-		if (res.isSuccess) {
+		if (result.isSuccess) {
 			ServerCommunicationController.Instance.ActivatePush (SA_Singleton<GoogleCloudMessageService>.instance.registrationId);
 		}
 
