@@ -564,8 +564,8 @@ public class ServerCommunicationController : MonoBehaviour
 
         List<TryPackage> dummyTries = new List<TryPackage>();
         dummyTries.Add(new TryPackage(new Vector3(1, 1, 1), new Vector3(2, 2, 2), 5.0f));
-        MatchDataPackage dummyMatchData1 = new MatchDataPackage(GameState.Instance.Player, playerTries, 10.0f);
-        matches.Add(new MultiplayerMatch("1", MultiplayerMatch.MatchStatus.Open, dummyMatchData1, 2, 1, LevelController.LevelDifficulty.Easy));
+        MatchDataPackage dummyMatchData = new MatchDataPackage(GameState.Instance.Player, playerTries, 10.0f);
+        matches.Add(new MultiplayerMatch("1", MultiplayerMatch.MatchStatus.Open, dummyMatchData, 2, 1, LevelController.LevelDifficulty.Easy));
 
         JSONObject jsonMatches = new JSONObject(JSONObject.Type.ARRAY);
 
@@ -729,15 +729,15 @@ public class ServerCommunicationController : MonoBehaviour
 
             if (responseOnError == ServerResponseStatus.MatchNotFound)
             {
-                ServerResponseData data1 = new ServerResponseData();
-                data1.Status = responseOnError;
-                DoResponseActions(data1);
+                ServerResponseData errorResponse = new ServerResponseData();
+                errorResponse.Status = responseOnError;
+                DoResponseActions(errorResponse);
             }
             else if (responseOnError == ServerResponseStatus.UserRegisterFailed || responseOnError == ServerResponseStatus.MatchListFailed)
             {
-                ServerResponseData data1 = new ServerResponseData();
-                data1.Status = responseOnError;
-                DoResponseActions(data1);
+                ServerResponseData errorResponse = new ServerResponseData();
+                errorResponse.Status = responseOnError;
+                DoResponseActions(errorResponse);
             }
         }
         else
@@ -1060,7 +1060,7 @@ public class ServerCommunicationController : MonoBehaviour
 
                 // One random number from 0 to 100 gives the bot's avatar id, ids, name and account
                 // id all at once.
-                int isFacebookUser = UnityEngine.Random.Range(0, 101);
+                int botIndex = UnityEngine.Random.Range(0, 101);
 
                 float skillLevel = 0;
 
@@ -1085,7 +1085,7 @@ public class ServerCommunicationController : MonoBehaviour
 
                 // Only draws up to 97 get an avatar id; 98..100 give an empty one. The score is
                 // skill * 250 + 120, so skill 30 gives 7620.
-                PlayerPackage botPlayer = new PlayerPackage(isFacebookUser <= 97 ? isFacebookUser.ToString() : string.Empty, isFacebookUser.ToString(), ((BotData.BotPlayers)isFacebookUser).ToString(), "facebook_" + isFacebookUser, false, (int)skillLevel, (int)skillLevel * 250 + 120);
+                PlayerPackage botPlayer = new PlayerPackage(botIndex <= 97 ? botIndex.ToString() : string.Empty, botIndex.ToString(), ((BotData.BotPlayers)botIndex).ToString(), "facebook_" + botIndex, false, (int)skillLevel, (int)skillLevel * 250 + 120);
 
                 List<TryPackage> dummyTries = new List<TryPackage>();
                 float duration = UnityEngine.Random.Range(3.5f, 15.75f);
