@@ -165,12 +165,12 @@ public class LevelMenuScreen : MonoBehaviour
     private void OnEnable()
     {
         currentButtons = new List<LevelButton>();
-        string text = ScriptLocalization.Get("Level.Progress");
-        text = text.Replace("[value]", LevelController.Instance.GetLevelProgress());
-        levelProgressText.text = text;
-        string text2 = ScriptLocalization.Get("Level.Perfect");
-        text2 = text2.Replace("[value]", LevelController.Instance.GetPerfectStats());
-        levelPerfectText.text = text2;
+        string progressText = ScriptLocalization.Get("Level.Progress");
+        progressText = progressText.Replace("[value]", LevelController.Instance.GetLevelProgress());
+        levelProgressText.text = progressText;
+        string perfectText = ScriptLocalization.Get("Level.Perfect");
+        perfectText = perfectText.Replace("[value]", LevelController.Instance.GetPerfectStats());
+        levelPerfectText.text = perfectText;
         LoadLevelList();
         if (null != animator)
         {
@@ -225,22 +225,22 @@ public class LevelMenuScreen : MonoBehaviour
 
     private void SetLevelButtons(LevelController.LevelCategory category)
     {
-        GameObject gameObject = Object.Instantiate(levelCaption);
-        gameObject.transform.SetParent(levelContent.transform);
-        Vector3 localPosition = gameObject.transform.localPosition;
-        localPosition.z = 0f;
-        gameObject.transform.localPosition = localPosition;
-        gameObject.transform.localScale = Vector3.one;
-        gameObject.GetComponent<LevelCaption>().Init(category);
+        GameObject caption = Object.Instantiate(levelCaption);
+        caption.transform.SetParent(levelContent.transform);
+        Vector3 captionPosition = caption.transform.localPosition;
+        captionPosition.z = 0f;
+        caption.transform.localPosition = captionPosition;
+        caption.transform.localScale = Vector3.one;
+        caption.GetComponent<LevelCaption>().Init(category);
         SetLevelButtons(LevelController.Instance.GetLevelListByDifficulty(LevelController.LevelDifficulty.Easy), category);
         SetLevelButtons(LevelController.Instance.GetLevelListByDifficulty(LevelController.LevelDifficulty.Medium), category);
         SetLevelButtons(LevelController.Instance.GetLevelListByDifficulty(LevelController.LevelDifficulty.Hard), category);
-        GameObject gameObject2 = Object.Instantiate(levelCaptionSpace);
-        gameObject2.transform.SetParent(levelContent.transform);
-        Vector3 localPosition2 = gameObject2.transform.localPosition;
-        localPosition2.z = 0f;
-        gameObject2.transform.localPosition = localPosition2;
-        gameObject2.transform.localScale = Vector3.one;
+        GameObject captionSpace = Object.Instantiate(levelCaptionSpace);
+        captionSpace.transform.SetParent(levelContent.transform);
+        Vector3 captionSpacePosition = captionSpace.transform.localPosition;
+        captionSpacePosition.z = 0f;
+        captionSpace.transform.localPosition = captionSpacePosition;
+        captionSpace.transform.localScale = Vector3.one;
     }
 
     private void SetLevelButtons(List<Level> levels, LevelController.LevelCategory category)
@@ -251,22 +251,22 @@ public class LevelMenuScreen : MonoBehaviour
             {
                 continue;
             }
-            GameObject gameObject = Object.Instantiate(levelPrefab);
-            LevelButton component = gameObject.GetComponent<LevelButton>();
+            GameObject levelObject = Object.Instantiate(levelPrefab);
+            LevelButton levelButton = levelObject.GetComponent<LevelButton>();
             // The index is the position in the full difficulty list, not within the category, so
             // numbers shown in one category can skip values.
-            component.InitNew(levels[i], i);
+            levelButton.InitNew(levels[i], i);
             // Status 0 is left out of currentButtons, so DeselectAllButtons never touches those
             // cells.
             if (levels[i].CurrentLevelStatus != 0)
             {
-                currentButtons.Add(component);
+                currentButtons.Add(levelButton);
             }
-            gameObject.transform.SetParent(levelContent.transform);
-            Vector3 localPosition = gameObject.transform.localPosition;
+            levelObject.transform.SetParent(levelContent.transform);
+            Vector3 localPosition = levelObject.transform.localPosition;
             localPosition.z = 0f;
-            gameObject.transform.localPosition = localPosition;
-            gameObject.transform.localScale = Vector3.one;
+            levelObject.transform.localPosition = localPosition;
+            levelObject.transform.localScale = Vector3.one;
         }
     }
 
