@@ -258,7 +258,7 @@ public class LevelMenuScreen : MonoBehaviour
             levelButton.InitNew(levels[i], i);
             // Status 0 is left out of currentButtons, so DeselectAllButtons never touches those
             // cells.
-            if (levels[i].CurrentLevelStatus != 0)
+            if (levels[i].CurrentLevelStatus != Level.LevelStatus.Locked)
             {
                 currentButtons.Add(levelButton);
             }
