@@ -241,7 +241,7 @@ public class ReplayController : MonoBehaviour {
 	}
 
 	private void HandleOnSpawnReplayBall(TryPackage currentTry, bool isOtherPlayer){
-		ballGO = (GameObject)Instantiate (ballPrefab);
+		ballGO = Instantiate (ballPrefab);
 		if (isOtherPlayer) {
 			otherPlayerBalls.Add (ballGO);
 			// Drops entries for balls already destroyed, such as faded-out balls that hit the box.
