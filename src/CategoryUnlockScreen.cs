@@ -15,8 +15,8 @@ public class CategoryUnlockScreen : MonoBehaviour
 	{
 		// The level is preloaded from the highest unlocked category, which lets the new category's
 		// levels be used at once.
-		var previoudLevelCategory = LevelController.Instance.GetHighestUnlockedCategory();
-		LevelController.Instance.PreLoadLevel(previoudLevelCategory);
+		var highestUnlockedCategory = LevelController.Instance.GetHighestUnlockedCategory();
+		LevelController.Instance.PreLoadLevel(highestUnlockedCategory);
 		Level level = LevelController.Instance.GetCurrentLoadedLevel();
 		if (level == null) {
 			level = LevelController.Instance.GetRandomLevel();
