@@ -100,9 +100,9 @@ public class FacebookController : MonoBehaviour
         }
     }
 
-    private void HandleOnUserDataRequestCompleteAction(FB_Result obj)
+    private void HandleOnUserDataRequestCompleteAction(FB_Result result)
    {
-        if(!string.IsNullOrEmpty(obj.Error) || obj.IsFailed)
+        if(!string.IsNullOrEmpty(result.Error) || result.IsFailed)
         {
             return;
         }
