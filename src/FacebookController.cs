@@ -59,9 +59,7 @@ public class FacebookController : MonoBehaviour
     {
         // With redirect=false the Graph API returns JSON describing the picture instead of
         // redirecting to the image itself.
-        string fotoURL = "https://graph.facebook.com/" + facebookId + "/picture?width=150&height=150&redirect=false";
-
-        return fotoURL;
+        return "https://graph.facebook.com/" + facebookId + "/picture?width=150&height=150&redirect=false";
     }
 
     #endregion
