@@ -532,9 +532,9 @@ public class ResultScreen : MonoBehaviour {
         // Stop Score Achievement animations
         StopAnimationAndAddGameScoresInstantly();
 
-        Level currentLevelController = LevelController.Instance.GetRandomLevelForDifficulty(difficulty); 
-        // The integer Range excludes the upper bound, so rand is 1, 2 or 3.
-        int rand = UnityEngine.Random.Range(1, 4);
+        Level level = LevelController.Instance.GetRandomLevelForDifficulty(difficulty); 
+        // The integer Range excludes the upper bound, so variance is 1, 2 or 3.
+        int variance = UnityEngine.Random.Range(1, 4);
         MatchDataPackage matchDataPackage = new MatchDataPackage(
                 GameState.Instance.Player,
                 invitedPlayer,
@@ -545,8 +545,8 @@ public class ResultScreen : MonoBehaviour {
                         "-1",
                         MultiplayerMatch.MatchStatus.Open,
                         matchDataPackage,
-                        currentLevelController.LevelPosition,
-                        rand,
+                        level.LevelPosition,
+                        variance,
                         difficulty
             );          
             GameController.Instance.StartNewRound(match);
