@@ -10,7 +10,7 @@ public class ScreenRatioFitter : MonoBehaviour
 		
 		// Width over height at or below 1.5 uses the taller reference; 1024x768 gives 1.33 and
 		// uses 800x600.
-		if ((float)Screen.width / (float)Screen.height <= 1.5f) {
+		if ((float)Screen.width / Screen.height <= 1.5f) {
 			// 4:3 (iPad or iPhone 4)
 			canvasScalar.referenceResolution = new Vector2 (800, 600);
 		} else {
