@@ -102,8 +102,8 @@ public class Reward {
 		}
 		RewardsAvailable currentReward = rewardsAvailableList[0];
 
-		foreach (InfoType rewardsAvailable in userValnenexRewards) {
-			string userRewardKey = rewardsAvailable.type;
+		foreach (InfoType userReward in userValnenexRewards) {
+			string userRewardKey = userReward.type;
 			int rewardCounter = 0;
 			foreach (RewardsAvailable availableReward in rewardsAvailableList) {
 				string availableRewardKey = availableReward.GetKey();
