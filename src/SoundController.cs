@@ -165,10 +165,10 @@ public class SoundController : MonoBehaviour
     {
         // The delay runs on this component's coroutines, so disabling or destroying the controller
         // drops pending delayed sounds.
-        StartCoroutine(DelaySoundSound(soundType, ballVelocity,delay));
+        StartCoroutine(PlaySoundAfterDelay(soundType, ballVelocity,delay));
     }
 
-    IEnumerator DelaySoundSound(SoundType soundType, Vector3 ballVelocity, float delay)
+    IEnumerator PlaySoundAfterDelay(SoundType soundType, Vector3 ballVelocity, float delay)
     {
         yield return new WaitForSeconds(delay);
         PlaySound(soundType, ballVelocity);
@@ -238,7 +238,7 @@ public class SoundController : MonoBehaviour
         }
         else
         {
-            currentSoundSource = GetFreeOrOldesSoundSource();
+            currentSoundSource = GetFreeOrOldestSoundSource();
             currentSoundSource.PlayTime = Time.time;
             soundEffectSourcePool[soundEffectSourcePool.FindIndex(s => s.Id == currentSoundSource.Id)] = currentSoundSource;
         }
@@ -251,7 +251,7 @@ public class SoundController : MonoBehaviour
         return currentSoundSource.Source;
     }
 
-    SoundSource GetFreeOrOldesSoundSource()
+    SoundSource GetFreeOrOldestSoundSource()
     {
         foreach (var soundSource in soundEffectSourcePool)
         {
