@@ -26,10 +26,10 @@ public class SwitchTrigger : MonoBehaviour
 
     private void Awake()
     {
-        var meshChild = GetComponent<MeshRenderer>();
-        if (meshChild != null)
+        var meshRenderer = GetComponent<MeshRenderer>();
+        if (meshRenderer != null)
         {
-            meshChild.enabled = false;
+            meshRenderer.enabled = false;
         }
 
         // The switch prefab must have a Switch component, or Awake throws.
