@@ -62,8 +62,7 @@ public class TryPackage
 
 	public byte[] SerializeJSON ()
 	{
-		var data = Encoding.UTF8.GetBytes (GetJSON ().ToString ());
-		return data;
+		return Encoding.UTF8.GetBytes (GetJSON ().ToString ());
 	}
 
 	/// <summary>
