@@ -89,7 +89,7 @@ public class WinBoxTrigger : MonoBehaviour
 
     private void SetBallFx(GameObject prefab)
     {
-        GameObject fx = (GameObject)Instantiate(prefab);
+        GameObject fx = Instantiate(prefab);
         // The effect goes on the parent at local zero, so it appears at the box's parent origin.
         fx.transform.SetParent(gameObject.transform.parent);
         fx.transform.localPosition = Vector3.zero;
