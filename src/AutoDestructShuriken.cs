@@ -12,8 +12,7 @@ public class AutoDestructShuriken : MonoBehaviour {
     /// </summary>
     void OnEnable()
     {
-        ParticleSystem ps = GetComponent<ParticleSystem>();
-        Invoke("CheckIfAlive", ps.duration);
+        Invoke("CheckIfAlive", GetComponent<ParticleSystem>().duration);
     }
 
     void OnDisable()
