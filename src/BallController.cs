@@ -186,9 +186,9 @@ public class BallController : MonoBehaviour {
 			balls.RemoveAt(0);
 		}
 
-		GameObject t = GameObject.FindGameObjectWithTag ("Level");
-		if (t != null) {
-			ballParents = t.transform;
+		GameObject levelObject = GameObject.FindGameObjectWithTag ("Level");
+		if (levelObject != null) {
+			ballParents = levelObject.transform;
 		}
 
 		// If no "Level" object exists, the parent found on an earlier drag is reused. On the very
