@@ -333,8 +333,7 @@ public class BallController : MonoBehaviour {
 	}
 
 	void DeactivateBall(GameObject ball){
-		Ball ballScript = ball.GetComponent<Ball>();
-		ballScript.SwitchToOldBall();
+		ball.GetComponent<Ball>().SwitchToOldBall();
 	}
 
 	void DestroyBalls(){
