@@ -48,9 +48,9 @@ public class CameraAdjust : MonoBehaviour
             }
             else
             {
-                Vector3 tmpVector = camera.transform.position;
-                tmpVector.z = -27;
-                camera.transform.position = tmpVector;
+                Vector3 position = camera.transform.position;
+                position.z = -27;
+                camera.transform.position = position;
             }
         }
         else
@@ -63,11 +63,11 @@ public class CameraAdjust : MonoBehaviour
             }
             else
             {
-                Vector3 tmpVector = camera.transform.position;
+                Vector3 position = camera.transform.position;
                 // Non-widescreen perspective cameras sit two units further back than widescreen
                 // ones (at -29 rather than -27).
-                tmpVector.z = -29;
-                camera.transform.position = tmpVector;
+                position.z = -29;
+                camera.transform.position = position;
             }
         }
     }
