@@ -230,11 +230,11 @@ public static class Helpers
 		if (!string.IsNullOrEmpty(url))
 		{
 			var hash         = GetUrlHash(url);
-			var fi           = new FileInfo(Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
+			var cachedFile   = new FileInfo(Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
 			
-			if (fi.Exists)
+			if (cachedFile.Exists)
 			{
-				if (fi.CreationTime.AddDays(2) > DateTime.Now)
+				if (cachedFile.CreationTime.AddDays(2) > DateTime.Now)
 				{
 					using var loadImage = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
 					yield return loadImage;
@@ -313,9 +313,9 @@ public static class Helpers
 	public static IEnumerator GetCachedSprites (List<Sprite> cachedSpriteList)
 	{
 		var dir  = new DirectoryInfo(Application.persistentDataPath);
-		var info = dir.GetFiles();
+		var files = dir.GetFiles();
 		
-		foreach (var fileInfo in info)
+		foreach (var fileInfo in files)
 		{
 			using var www = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + fileInfo.Name);
 			
@@ -344,11 +344,11 @@ public static class Helpers
 		if (!string.IsNullOrEmpty(url))
 		{
 			var hash = GetUrlHash(url);
-			var fi = new FileInfo(Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
+			var cachedFile = new FileInfo(Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
 
-			if (fi.Exists)
+			if (cachedFile.Exists)
 			{
-				if (fi.CreationTime.AddDays(2) > DateTime.Now)
+				if (cachedFile.CreationTime.AddDays(2) > DateTime.Now)
 				{
 					using var loadImage = new WWW("file://" + Application.persistentDataPath + Path.DirectorySeparatorChar + hash);
 					yield return loadImage;
@@ -446,9 +446,9 @@ public static class Helpers
     {
         var screenWidth = Mathf.Pow(Screen.width / Screen.dpi, 2);
         var screenHeight = Mathf.Pow(Screen.height / Screen.dpi, 2);
-        var screenDiagona = Mathf.Sqrt(screenWidth + screenHeight);
+        var screenDiagonal = Mathf.Sqrt(screenWidth + screenHeight);
 
-        return screenDiagona >= 6.5f;
+        return screenDiagonal >= 6.5f;
     }
 
     public static string GetBundleVersion()
@@ -460,12 +460,12 @@ public static class Helpers
     public static string GetBundleVersionCode()
     {
         string bundleCode = string.Empty;
-        using AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        using AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-        using AndroidJavaObject pm = currentActivity.Call<AndroidJavaObject>("getPackageManager");
+        using AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        using AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+        using AndroidJavaObject packageManager = currentActivity.Call<AndroidJavaObject>("getPackageManager");
         string packageName = currentActivity.Call<string>("getPackageName");
         using AndroidJavaObject packageInfo =
-                pm.Call<AndroidJavaObject>("getPackageInfo", packageName, 0);
+                packageManager.Call<AndroidJavaObject>("getPackageInfo", packageName, 0);
         bundleCode = packageInfo.Get<int>("versionCode").ToString();
         return bundleCode;
     }
