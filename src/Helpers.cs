@@ -305,9 +305,7 @@ public static class Helpers
 
 	public static string GetUrlHash(string url)
 	{
-		var hash = url.GetHashCode().ToString("X8");
-
-		return hash;
+		return url.GetHashCode().ToString("X8");
 	}
 	
 	public static IEnumerator GetCachedSprites (List<Sprite> cachedSpriteList)
@@ -453,8 +451,7 @@ public static class Helpers
 
     public static string GetBundleVersion()
     {
-        var bundleVersion = TrackedBundleVersion.Instance.current.version;
-        return bundleVersion;
+        return TrackedBundleVersion.Instance.current.version;
     }
 
     public static string GetBundleVersionCode()
