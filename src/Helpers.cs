@@ -437,7 +437,7 @@ public static class Helpers
 
     public static float GetScreenAspect()
     {
-        return ((float) Screen.width / (float) Screen.height);
+        return ((float) Screen.width / Screen.height);
     }
 
     public static bool IsTablet()
