@@ -110,13 +110,13 @@ public class LevelObject : MonoBehaviour
 		{
 			return;
 		}
-		var collider = colliderComponent.gameObject;
+		var colliderObject = colliderComponent.gameObject;
 
 		// Flattens to z = 0 so collider, helper points and path share one plane with the rest of
 		// the level.
-		var position = collider.transform.position;
+		var position = colliderObject.transform.position;
 		position.z = 0.0f;
-		collider.transform.position = position;
+		colliderObject.transform.position = position;
 
 		this.spawnRotation = this.levelObject.localEulerAngles;
 		this.spawnPosition = this.levelObject.position;
