@@ -25,11 +25,11 @@ public class LinkShorter : MonoBehaviour
 	public void RequestShortUrl(string url, ShareController.ShareTypeFromScreen shareTypeFromScreen)
 	{
 		// The lambda captures shareTypeFromScreen so listeners learn which screen asked.
-		StartCoroutine(GetShortLink(url, (myShortUrl) =>
+		StartCoroutine(GetShortLink(url, (shortUrl) =>
 		{
 			if (OnRequestedShortUrlArrived != null)
 			{
-				OnRequestedShortUrlArrived(myShortUrl, shareTypeFromScreen);
+				OnRequestedShortUrlArrived(shortUrl, shareTypeFromScreen);
 			}
 		}));
 	}
