@@ -32,9 +32,9 @@ public class MultiplayerMatchController : MonoBehaviour {
 		ServerCommunicationController.Instance.StartMatch(match);
 		// Assumes GetLevelAtPos returns a level for this position; the name becomes "Level_" plus
 		// the number padded to three digits plus the variance, e.g. 7 and 2 give "Level_007_2".
-		Level _level = LevelController.Instance.GetLevelAtPos(level, difficultLevel);
-		string _levelName = "Level_" + _level.LevelNumber.ToString("D3") + "_" + variance;
-		AnalyticsController.Instance.LogEvent("StartRoundWithoutInvite", "LevelName", _levelName, "LevelDifficulty", difficultLevel.ToString());
+		Level startedLevel = LevelController.Instance.GetLevelAtPos(level, difficultLevel);
+		string levelName = "Level_" + startedLevel.LevelNumber.ToString("D3") + "_" + variance;
+		AnalyticsController.Instance.LogEvent("StartRoundWithoutInvite", "LevelName", levelName, "LevelDifficulty", difficultLevel.ToString());
 		AnalyticsController.Instance.LogEvent("StartRoundAllUsers", "UserGroup", "WithoutInvite", true);
 	}
 
