@@ -70,51 +70,51 @@ public class NotificationCounter : MonoBehaviour {
 		// is counted at most once per refresh.
 		List<string> playerIdsInQueue = new List<string> ();
 
-		foreach (var m in FriendsController.Instance.Matches) {
-			if (m.IsMatchResultSeen == false && m.MatchData.PlayerCreated.PlayerId == GameState.Instance.Player.PlayerId && m.MatchData.PlayerJoined.PlayerId != GameState.Instance.Player.PlayerId && m.CurrentMatchStatus == MultiplayerMatch.MatchStatus.Finished && playerIdsInQueue.Contains (m.MatchData.PlayerJoined.PlayerId) == false) {
+		foreach (var match in FriendsController.Instance.Matches) {
+			if (match.IsMatchResultSeen == false && match.MatchData.PlayerCreated.PlayerId == GameState.Instance.Player.PlayerId && match.MatchData.PlayerJoined.PlayerId != GameState.Instance.Player.PlayerId && match.CurrentMatchStatus == MultiplayerMatch.MatchStatus.Finished && playerIdsInQueue.Contains (match.MatchData.PlayerJoined.PlayerId) == false) {
 
-				if (FriendsController.Instance.IsFacebookFriend (m.MatchData.PlayerJoined.FacebookUserId)) {
-					playerIdsInQueue.Add (m.MatchData.PlayerJoined.PlayerId);
-					playerIdsInQueue.Add (m.MatchData.PlayerJoined.FacebookUserId);
+				if (FriendsController.Instance.IsFacebookFriend (match.MatchData.PlayerJoined.FacebookUserId)) {
+					playerIdsInQueue.Add (match.MatchData.PlayerJoined.PlayerId);
+					playerIdsInQueue.Add (match.MatchData.PlayerJoined.FacebookUserId);
 				} else {
-					playerIdsInQueue.Add (m.MatchData.PlayerJoined.PlayerId);
-					playerIdsInQueue.Add (m.MatchData.PlayerJoined.FacebookUserId);
+					playerIdsInQueue.Add (match.MatchData.PlayerJoined.PlayerId);
+					playerIdsInQueue.Add (match.MatchData.PlayerJoined.FacebookUserId);
 				}
 				notificationsCount++;
 
 			}
 			// Counts a pending challenge another player sent to me.
-			if (m.IsMatchResultSeen == false && m.MatchData.PlayerCreated.PlayerId != GameState.Instance.Player.PlayerId && m.MatchData.PlayerJoined.PlayerId == GameState.Instance.Player.PlayerId && m.CurrentMatchStatus == MultiplayerMatch.MatchStatus.Pending && playerIdsInQueue.Contains (m.MatchData.PlayerCreated.PlayerId) == false) {
+			if (match.IsMatchResultSeen == false && match.MatchData.PlayerCreated.PlayerId != GameState.Instance.Player.PlayerId && match.MatchData.PlayerJoined.PlayerId == GameState.Instance.Player.PlayerId && match.CurrentMatchStatus == MultiplayerMatch.MatchStatus.Pending && playerIdsInQueue.Contains (match.MatchData.PlayerCreated.PlayerId) == false) {
 
-				if (FriendsController.Instance.IsFacebookFriend (m.MatchData.PlayerCreated.FacebookUserId)) {
-					playerIdsInQueue.Add (m.MatchData.PlayerCreated.PlayerId);
-					playerIdsInQueue.Add (m.MatchData.PlayerCreated.FacebookUserId);
+				if (FriendsController.Instance.IsFacebookFriend (match.MatchData.PlayerCreated.FacebookUserId)) {
+					playerIdsInQueue.Add (match.MatchData.PlayerCreated.PlayerId);
+					playerIdsInQueue.Add (match.MatchData.PlayerCreated.FacebookUserId);
 				} else {
-					playerIdsInQueue.Add (m.MatchData.PlayerCreated.PlayerId);
-					playerIdsInQueue.Add (m.MatchData.PlayerCreated.FacebookUserId);
+					playerIdsInQueue.Add (match.MatchData.PlayerCreated.PlayerId);
+					playerIdsInQueue.Add (match.MatchData.PlayerCreated.FacebookUserId);
 				}
 				notificationsCount++;
 
 			}
-			if (m.IsMatchResultSeen == false && m.MatchData.PlayerCreated.PlayerId == GameState.Instance.Player.PlayerId && m.MatchData.PlayerJoined.PlayerId != GameState.Instance.Player.PlayerId && m.CurrentMatchStatus == MultiplayerMatch.MatchStatus.Pending)
+			if (match.IsMatchResultSeen == false && match.MatchData.PlayerCreated.PlayerId == GameState.Instance.Player.PlayerId && match.MatchData.PlayerJoined.PlayerId != GameState.Instance.Player.PlayerId && match.CurrentMatchStatus == MultiplayerMatch.MatchStatus.Pending)
 			{
-				if (playerIdsInQueue.Contains (m.MatchData.PlayerJoined.PlayerId) == false) {
-					if (FriendsController.Instance.IsFacebookFriend (m.MatchData.PlayerJoined.FacebookUserId)) {
-						playerIdsInQueue.Add (m.MatchData.PlayerJoined.PlayerId);
-						playerIdsInQueue.Add (m.MatchData.PlayerJoined.FacebookUserId);
+				if (playerIdsInQueue.Contains (match.MatchData.PlayerJoined.PlayerId) == false) {
+					if (FriendsController.Instance.IsFacebookFriend (match.MatchData.PlayerJoined.FacebookUserId)) {
+						playerIdsInQueue.Add (match.MatchData.PlayerJoined.PlayerId);
+						playerIdsInQueue.Add (match.MatchData.PlayerJoined.FacebookUserId);
 					} else {
 
 						bool isFoe = false;
-						foreach (var f in FriendsController.Instance.Foes) {
-							if (f.PlayerId == m.MatchData.PlayerJoined.PlayerId) {
+						foreach (var foe in FriendsController.Instance.Foes) {
+							if (foe.PlayerId == match.MatchData.PlayerJoined.PlayerId) {
 								isFoe = true;
 								break;
 							}
 						}
 
 						if (isFoe) {
-							playerIdsInQueue.Add (m.MatchData.PlayerJoined.PlayerId);
-						playerIdsInQueue.Add (m.MatchData.PlayerJoined.FacebookUserId);
+							playerIdsInQueue.Add (match.MatchData.PlayerJoined.PlayerId);
+						playerIdsInQueue.Add (match.MatchData.PlayerJoined.FacebookUserId);
 						}
 
 					}
