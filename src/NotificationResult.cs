@@ -140,14 +140,14 @@ public class NotificationResult : MonoBehaviour {
 	}
 
 	private void SetLeftPosition(float xPos) {
-		currentRightPosition = leftPlayerResult.anchoredPosition;
-		currentRightPosition.x = xPos;
-		leftPlayerResult.anchoredPosition = currentRightPosition;
+		currentLeftPosition = leftPlayerResult.anchoredPosition;
+		currentLeftPosition.x = xPos;
+		leftPlayerResult.anchoredPosition = currentLeftPosition;
 	}
 
 	private void SetRightPosition(float xPos) {
-		currentLeftPosition = rightPlayerResult.anchoredPosition;
-		currentLeftPosition.x = xPos;
-		rightPlayerResult.anchoredPosition = currentLeftPosition;
+		currentRightPosition = rightPlayerResult.anchoredPosition;
+		currentRightPosition.x = xPos;
+		rightPlayerResult.anchoredPosition = currentRightPosition;
 	}
 }
