@@ -212,7 +212,7 @@ public class ShadowBallController : MonoBehaviour {
 			Destroy(child.gameObject);
 		}
 
-		ballGO = (GameObject)Instantiate (ballPrefab);
+		ballGO = Instantiate (ballPrefab);
 		balls.Add (ballGO);
 		Ball ballScript = ballGO.GetComponentInChildren<Ball> ();
 
