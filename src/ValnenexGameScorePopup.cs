@@ -46,10 +46,10 @@ public class ValnenexGameScorePopup : MonoBehaviour
         this.CancelInvoke("StartAnimateOut");
         iTween.Stop(this.gameObject);
 
-        int valnenexReward = ServerCommunicationController.Instance.GetValnenexRewardRequirements();
+        int requiredScore = ServerCommunicationController.Instance.GetValnenexRewardRequirements();
         // The requirement is a score; it is turned into a rank so both sides of the comparison are
         // ranks.
-        int requiredRank = GameState.Instance.GetRankForScore(valnenexReward);
+        int requiredRank = GameState.Instance.GetRankForScore(requiredScore);
 
         int currentRank = GameState.Instance.GetRankForScore(GameState.Instance.Player.PlayerScore);
 
@@ -64,8 +64,8 @@ public class ValnenexGameScorePopup : MonoBehaviour
         long rankLeft = 0;
         int moreCredits = ServerCommunicationController.Instance.GetValnenexRewardCredits();
         rankLeft = requiredRank - currentRank;
-        string minString = ScriptLocalization.Get("ValnenexReward.LeftRanks");
-        this.scoreLeftTitleText.text = minString.Replace("[LOVOORANKS]", rankLeft.ToString());
+        string leftRanksTemplate = ScriptLocalization.Get("ValnenexReward.LeftRanks");
+        this.scoreLeftTitleText.text = leftRanksTemplate.Replace("[LOVOORANKS]", rankLeft.ToString());
         this.scoresText.text = currentRank + " / " + requiredRank;
         this.valnenexCreditsText.text = moreCredits + " Credits";
 
