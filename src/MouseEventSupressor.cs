@@ -14,8 +14,8 @@ public class MouseEventSupressor : MonoBehaviour
 	void Start()
 	{
 		// Get function SetMouseMoved.
-		Assembly unityAssembly				= typeof(MonoBehaviour).Assembly;
-		System.Type sendMouseEventsType				= unityAssembly.GetType("UnityEngine.SendMouseEvents");
+		Assembly unityAssembly		= typeof(MonoBehaviour).Assembly;
+		System.Type sendMouseEventsType	= unityAssembly.GetType("UnityEngine.SendMouseEvents");
 		MethodInfo setMouseMoved	= sendMouseEventsType.GetMethod("SetMouseMoved", BindingFlags.NonPublic | BindingFlags.Static);
 		SetMouseMoved				= (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), setMouseMoved);
 
