@@ -256,7 +256,7 @@ public class LevelMenuScreen : MonoBehaviour
             // The index is the position in the full difficulty list, not within the category, so
             // numbers shown in one category can skip values.
             levelButton.InitNew(levels[i], i);
-            // Status 0 is left out of currentButtons, so DeselectAllButtons never touches those
+            // Locked levels are left out of currentButtons, so DeselectAllButtons never touches those
             // cells.
             if (levels[i].CurrentLevelStatus != Level.LevelStatus.Locked)
             {
