@@ -6,19 +6,19 @@ using UnityEngine;
 public class FadeOutBall : MonoBehaviour
 {
     public float TimePassed = 0.0f;
-    private Renderer mat;
+    private Renderer ballRenderer;
 
     private bool isActive = false;
 
     // Use this for initialization
     void OnEnable()
     {
-        mat = gameObject.GetComponentInChildren<Renderer>();
+        ballRenderer = gameObject.GetComponentInChildren<Renderer>();
 
-        if (mat == null)
+        if (ballRenderer == null)
             return;
 
-        mat.material.SetFloat("_Opacity", 1.0f);
+        ballRenderer.material.SetFloat("_Opacity", 1.0f);
         TimePassed = 0.0f;
 
         isActive = true;
@@ -36,13 +36,13 @@ public class FadeOutBall : MonoBehaviour
 
         TimePassed += Time.deltaTime;
 
-        if (TimePassed > 0 && mat != null)
+        if (TimePassed > 0 && ballRenderer != null)
         {
-            float currOpacity = mat.material.GetFloat("_Opacity");
+            float currOpacity = ballRenderer.material.GetFloat("_Opacity");
             // Opacity drops by 1.5 per second, so it reaches zero about 0.67 s after OnEnable,
             // well before the 2 s destroy.
             currOpacity = Mathf.Clamp(currOpacity - Time.deltaTime * 1.5f, 0.0f, 1.0f);
-            mat.material.SetFloat("_Opacity", currOpacity);
+            ballRenderer.material.SetFloat("_Opacity", currOpacity);
 
             if (currOpacity <= 0.0001f)
             {

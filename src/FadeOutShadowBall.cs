@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class FadeOutShadowBall : MonoBehaviour {
 
-    private Renderer mat;
+    private Renderer ballRenderer;
     private float timePassed;
 
     private bool isFastFadeOut = false;
@@ -17,9 +17,9 @@ public class FadeOutShadowBall : MonoBehaviour {
 
 	// Use this for initialization
 	void OnEnable () {
-        mat = GetComponent<Renderer>();
+        ballRenderer = GetComponent<Renderer>();
 
-        mat.material.SetFloat("_Opacity", 0.5f);
+        ballRenderer.material.SetFloat("_Opacity", 0.5f);
 
         isFastFadeOut = false;
         isFadeAlpha = true;
@@ -51,9 +51,9 @@ public class FadeOutShadowBall : MonoBehaviour {
 
         if (timePassed > 4.0f && isFadeAlpha)
         {
-            float currOpacity = mat.material.GetFloat("_Opacity");
+            float currOpacity = ballRenderer.material.GetFloat("_Opacity");
             currOpacity = Mathf.Clamp(currOpacity - Time.deltaTime * 1.5f * (isFastFadeOut ? 4.0f : 1.0f), 0.0f, 1.0f);
-            mat.material.SetFloat("_Opacity", currOpacity);
+            ballRenderer.material.SetFloat("_Opacity", currOpacity);
 
             if (currOpacity <= 0.0001f)
             {
