@@ -21,7 +21,7 @@ public class AnalyticsController : MonoBehaviour {
     /// One queued Flurry call; type selects log, begin-timed or end-timed, and an empty data
     /// dictionary selects the overload without parameters.
     /// </summary>
-    private struct eventData
+    private struct EventData
     {
         public string eventName;
         public Dictionary<string, string> data;
@@ -42,7 +42,7 @@ public class AnalyticsController : MonoBehaviour {
     /// Drained from the front every five seconds while the app runs, and emptied completely on
     /// pause and quit.
     /// </summary>
-    private List<eventData> eventQueue = new List<eventData>();
+    private List<EventData> eventQueue = new List<EventData>();
 
     // Use this for initialization
     void Awake()
@@ -81,7 +81,7 @@ public class AnalyticsController : MonoBehaviour {
     {
         if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
         {
-            eventQueue.Add(new eventData() { eventName = screen, data = new Dictionary<string, string>(), type = FlurryEventType.Event });
+            eventQueue.Add(new EventData() { eventName = screen, data = new Dictionary<string, string>(), type = FlurryEventType.Event });
         }
     }
 
@@ -89,7 +89,7 @@ public class AnalyticsController : MonoBehaviour {
     {
         if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
         {
-            eventQueue.Add(new eventData() { eventName = eventID, data = new Dictionary<string, string>(), type = FlurryEventType.Event });
+            eventQueue.Add(new EventData() { eventName = eventID, data = new Dictionary<string, string>(), type = FlurryEventType.Event });
         }
     }
     /// <summary>
@@ -101,21 +101,21 @@ public class AnalyticsController : MonoBehaviour {
     {
         // Stays "notSet" when LevelController has no instance yet; the other context sources are
         // read without a null check.
-        string levelcategory = "notSet";
+        string levelCategory = "notSet";
         if (LevelController.Instance != null)
         {
-            levelcategory = LevelController.Instance.GetHighestUnlockedCategory().ToString();
+            levelCategory = LevelController.Instance.GetHighestUnlockedCategory().ToString();
         }
 
         if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
         {
-            eventQueue.Add(new eventData()
+            eventQueue.Add(new EventData()
             {
                 eventName = eventID,
                 data = new Dictionary<string, string>() {
                     { extraDataKey, extraDataValue },
                     { "UserLevel", GameState.Instance.Player.PlayerLevel.ToString() },
-                    { "LevelCategory", levelcategory },
+                    { "LevelCategory", levelCategory },
                     {"EnergyValue", EnergyController.Instance.GetActiveEnergySlots().ToString()},
                     {"AdjustTracker", AdjustIoController.Instance.CurrentNetwork}
                 },
@@ -125,22 +125,22 @@ public class AnalyticsController : MonoBehaviour {
     }
     public void LogEvent(string eventID, string extraDataKey1, string extraDataValue1, string extraDataKey2, string extraDataValue2)
     {
-        string levelcategory = "notSet";
+        string levelCategory = "notSet";
         if (LevelController.Instance != null)
         {
-            levelcategory = LevelController.Instance.GetHighestUnlockedCategory().ToString();
+            levelCategory = LevelController.Instance.GetHighestUnlockedCategory().ToString();
         }
 
         if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
         {
-            eventQueue.Add(new eventData()
+            eventQueue.Add(new EventData()
             {
                 eventName = eventID,
                 data = new Dictionary<string, string>() {
                     { extraDataKey1, extraDataValue1 },
                     { extraDataKey2, extraDataValue2 },
                     { "UserLevel", GameState.Instance.Player.PlayerLevel.ToString() },
-                    { "LevelCategory", levelcategory },
+                    { "LevelCategory", levelCategory },
                     {"EnergyValue", EnergyController.Instance.GetActiveEnergySlots().ToString()},
                     {"AdjustTracker", AdjustIoController.Instance.CurrentNetwork}
                 },
@@ -150,15 +150,15 @@ public class AnalyticsController : MonoBehaviour {
     }
     public void LogEvent(string eventID, string extraDataKey1, string extraDataValue1, string extraDataKey2, string extraDataValue2, string extraDataKey3, string extraDataValue3)
     {
-        string levelcategory = "notSet";
+        string levelCategory = "notSet";
         if (LevelController.Instance != null)
         {
-            levelcategory = LevelController.Instance.GetHighestUnlockedCategory().ToString();
+            levelCategory = LevelController.Instance.GetHighestUnlockedCategory().ToString();
         }
 
         if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
         {
-            eventQueue.Add(new eventData()
+            eventQueue.Add(new EventData()
             {
                 eventName = eventID,
                 data = new Dictionary<string, string>() {
@@ -166,7 +166,7 @@ public class AnalyticsController : MonoBehaviour {
                     { extraDataKey2, extraDataValue2 },
                     { extraDataKey3, extraDataValue3 },
                     { "UserLevel", GameState.Instance.Player.PlayerLevel.ToString() },
-                    { "LevelCategory", levelcategory },
+                    { "LevelCategory", levelCategory },
                     {"EnergyValue", EnergyController.Instance.GetActiveEnergySlots().ToString()},
                     {"AdjustTracker", AdjustIoController.Instance.CurrentNetwork}
                 },
@@ -179,14 +179,14 @@ public class AnalyticsController : MonoBehaviour {
     {
         if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
         {
-            eventQueue.Add(new eventData() { eventName = eventID, data = new Dictionary<string, string>(), type = FlurryEventType.BeginLogEvent });
+            eventQueue.Add(new EventData() { eventName = eventID, data = new Dictionary<string, string>(), type = FlurryEventType.BeginLogEvent });
         }
     }
     public void LogEndTimedEvent(string eventID)
     {
         if (!Application.isEditor && !Debug.isDebugBuild && !TestDeviceIds.Contains(GameState.Instance.DeviceId))
         {
-            eventQueue.Add(new eventData() { eventName = eventID, data = new Dictionary<string, string>(), type = FlurryEventType.EndLogEvent });
+            eventQueue.Add(new EventData() { eventName = eventID, data = new Dictionary<string, string>(), type = FlurryEventType.EndLogEvent });
         }
     }
 
@@ -218,7 +218,7 @@ public class AnalyticsController : MonoBehaviour {
 
             // Also queued for Flurry with the step as the event name and the value under the same
             // key, e.g. {"UserLevelProgression": "5"}.
-            eventQueue.Add(new eventData() { eventName = progression01, data = new Dictionary<string, string>() { { progression01, progression02 } }, type = FlurryEventType.Event });
+            eventQueue.Add(new EventData() { eventName = progression01, data = new Dictionary<string, string>() { { progression01, progression02 } }, type = FlurryEventType.Event });
         }
     }
 
@@ -262,7 +262,7 @@ public class AnalyticsController : MonoBehaviour {
 
         if (eventQueue.Count > 0)
         {
-            eventData nextEvent = eventQueue[0];
+            EventData nextEvent = eventQueue[0];
             eventQueue.RemoveAt(0);
 
             switch (nextEvent.type)
