@@ -30,7 +30,7 @@ public class ServerCommunicationController : MonoBehaviour
     private LevelController.LevelDifficulty lastDifficulty;
     private long lastTimeFetched;
 
-    private int lastLevelID = 1;
+    private int lastLevelPosition = 1;
     private int lastVariance = 1;
     private List<MultiplayerMatch> matches = new List<MultiplayerMatch>();
     private bool matchListLocked;
@@ -434,7 +434,7 @@ public class ServerCommunicationController : MonoBehaviour
 
         // These fields are saved before the request because the MatchNotFound handler builds its
         // bot from them when the answer comes back.
-        lastLevelID = level.LevelPosition;
+        lastLevelPosition = level.LevelPosition;
         lastVariance = level.CurrentVariance;
         lastDifficulty = level.CurrentDifficultLevel;
 
@@ -1099,7 +1099,7 @@ public class ServerCommunicationController : MonoBehaviour
                 MatchDataPackage dummyMatchData = new MatchDataPackage(botPlayer, dummyTries, duration);
                 // The bot match reuses the level, variance and difficulty saved by the last
                 // SearchOpenMatch.
-                MultiplayerMatch dummyMatch = new MultiplayerMatch("bot_" + (UnityEngine.Random.Range(0, Int32.MaxValue)), MultiplayerMatch.MatchStatus.Open, dummyMatchData, lastLevelID, lastVariance, lastDifficulty);
+                MultiplayerMatch dummyMatch = new MultiplayerMatch("bot_" + (UnityEngine.Random.Range(0, Int32.MaxValue)), MultiplayerMatch.MatchStatus.Open, dummyMatchData, lastLevelPosition, lastVariance, lastDifficulty);
                 SendNextMatchFound(dummyMatch);
 
                 // A bot game while online means the search failed or found nothing, and is logged
