@@ -50,15 +50,15 @@ public class FriendsListItem : MonoBehaviour
 
 		friendLevelText.text = ScriptLocalization.Get("PlayerLevel." + (int)currentPlayer.PlayerLevel);
 
-		int oldWinStreak = 0;
+		int wins = 0;
 
-		int oldWins = 0;
+		int losses = 0;
 
-		// GetScore fills both counters by ref. The label shows wins first, then streak: 5 wins and
-		// a streak of 2 gives "5 - 2".
-		FriendsController.Instance.GetScore(ref oldWinStreak, ref oldWins, data);
+		// GetScore fills both counters by ref. The label shows losses first, then wins: 2 losses
+		// and 5 wins give "2 - 5".
+		FriendsController.Instance.GetScore(ref wins, ref losses, data);
 
-		friendStatisticsText.text = oldWins + " - " + oldWinStreak;
+		friendStatisticsText.text = losses + " - " + wins;
 
 		facebookUserId = data.FacebookUserId;
 	}
