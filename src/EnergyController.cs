@@ -83,9 +83,9 @@ public class EnergyController : MonoBehaviour {
 		int lastRecoveredDurationInSeconds = 0;
 		
 		if (!string.IsNullOrEmpty(energySystemValues)){
-			JSONObject j = new JSONObject(energySystemValues);
+			JSONObject energySystemJson = new JSONObject(energySystemValues);
 			
-			JSONObject maxSlotsJson = j.GetField("energy_max_slots");
+			JSONObject maxSlotsJson = energySystemJson.GetField("energy_max_slots");
 			
 			if (maxSlotsJson != null){
 				maxActiveEnergySlots = (int)(maxSlotsJson.n);
@@ -103,7 +103,7 @@ public class EnergyController : MonoBehaviour {
 				maxActiveEnergySlots = 3;
 			}
 			
-			JSONObject activeSlotsJson = j.GetField("energy_active_slots");
+			JSONObject activeSlotsJson = energySystemJson.GetField("energy_active_slots");
 			
 			if (activeSlotsJson != null){
 				activeEnergySlots = (int)(activeSlotsJson.n);
@@ -112,13 +112,13 @@ public class EnergyController : MonoBehaviour {
 				activeEnergySlots = maxActiveEnergySlots;
 			}
 			
-			JSONObject lastRecoveredDurationJson = j.GetField("energy_last_recovered_duration");
+			JSONObject lastRecoveredDurationJson = energySystemJson.GetField("energy_last_recovered_duration");
 			
 			if (lastRecoveredDurationJson != null){
 				lastRecoveredDurationInSeconds = (int)(lastRecoveredDurationJson.n);
 			}
 			
-			JSONObject lastSaveTimeJson = j.GetField("energy_last_save_time");
+			JSONObject lastSaveTimeJson = energySystemJson.GetField("energy_last_save_time");
 			
 			if (lastSaveTimeJson != null){
 				lastSaveTime = new DateTime(long.Parse(lastSaveTimeJson.str));
@@ -155,22 +155,22 @@ public class EnergyController : MonoBehaviour {
 	}
 
 	public void SaveValues(){
-		JSONObject j = new JSONObject(JSONObject.Type.OBJECT);
-		j.AddField("energy_max_slots", maxActiveEnergySlots);
-		j.AddField("energy_active_slots", activeEnergySlots);
+		JSONObject energySystemJson = new JSONObject(JSONObject.Type.OBJECT);
+		energySystemJson.AddField("energy_max_slots", maxActiveEnergySlots);
+		energySystemJson.AddField("energy_active_slots", activeEnergySlots);
 		
 		if (isRecoverEnergyActive){
 			// This stores the seconds left on the running timer. When no timer runs, a different
 			// key is written, so loading falls back to 0.
-			j.AddField("energy_last_recovered_duration", (int)(currentRecoverEnergyDurationInSeconds - (Time.time - startRecoverEnergyTime)));
+			energySystemJson.AddField("energy_last_recovered_duration", (int)(currentRecoverEnergyDurationInSeconds - (Time.time - startRecoverEnergyTime)));
 		}
 		else{
-			j.AddField("energy_last_recovered_seconds", 0);
+			energySystemJson.AddField("energy_last_recovered_seconds", 0);
 		}
 		
 		// Wall-clock ticks are saved because Time.time restarts with each session.
-		j.AddField("energy_last_save_time", System.DateTime.Now.Ticks.ToString());
-		PlayerPrefs.SetString("energy_system", j.ToString());
+		energySystemJson.AddField("energy_last_save_time", System.DateTime.Now.Ticks.ToString());
+		PlayerPrefs.SetString("energy_system", energySystemJson.ToString());
 		PlayerPrefs.Save();
 	}
 
