@@ -36,8 +36,8 @@ public class LevelOverviewRebounceProTeaserPopup : MonoBehaviour
         {
             if (!Application.isEditor)
             {
-                com.adjust.sdk.AdjustEvent adjustEvent2 = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN_TEASER_NORMAL");
-                com.adjust.sdk.Adjust.trackEvent(adjustEvent2);
+                com.adjust.sdk.AdjustEvent adjustEvent = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN_TEASER_NORMAL");
+                com.adjust.sdk.Adjust.trackEvent(adjustEvent);
             }
             IAPController.Instance.BuyPackage(currentInAppPackage, IAPController.PurchaseProFromScreen.LevelOverviewTeaserPopupNormalPrice);
             base.gameObject.SetActive(false);

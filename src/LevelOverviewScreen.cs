@@ -83,8 +83,8 @@ public class LevelOverviewScreen : MonoBehaviour
         {
             if (!Application.isEditor)
             {
-                com.adjust.sdk.AdjustEvent adjustEvent2 = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN_OVERVIEW_NORMAL");
-                com.adjust.sdk.Adjust.trackEvent(adjustEvent2);
+                com.adjust.sdk.AdjustEvent adjustEvent = new com.adjust.sdk.AdjustEvent("ADJUST_EVENT_TOKEN_OVERVIEW_NORMAL");
+                com.adjust.sdk.Adjust.trackEvent(adjustEvent);
             }
             IAPController.Instance.BuyPackage(currentPackage, IAPController.PurchaseProFromScreen.LevelOverviewNormalPrice);
         }

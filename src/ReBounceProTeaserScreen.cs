@@ -25,15 +25,15 @@ public class ReBounceProTeaserScreen : MonoBehaviour
 		if (BalancingController.Instance.IsSpecialOffer) {
 			// Tracking is skipped in the editor so test runs don't send events.
 			if (!Application.isEditor) {
-				AdjustEvent adjustEventPRO04 = new AdjustEvent ("ADJUST_EVENT_TOKEN_SPECIAL_PRICE");
-				Adjust.trackEvent (adjustEventPRO04);
+				AdjustEvent adjustEvent = new AdjustEvent ("ADJUST_EVENT_TOKEN_SPECIAL_PRICE");
+				Adjust.trackEvent (adjustEvent);
 			}
 
 			IAPController.Instance.BuyPackage (currentPackage, IAPController.PurchaseProFromScreen.InHouseInterstitialSpecialPrice);
 		} else {
 			if (!Application.isEditor) {
-				AdjustEvent adjustEventPRO03 = new AdjustEvent ("ADJUST_EVENT_TOKEN_NORMAL_PRICE");
-				Adjust.trackEvent (adjustEventPRO03);
+				AdjustEvent adjustEvent = new AdjustEvent ("ADJUST_EVENT_TOKEN_NORMAL_PRICE");
+				Adjust.trackEvent (adjustEvent);
 			}
 
 			IAPController.Instance.BuyPackage (currentPackage, IAPController.PurchaseProFromScreen.InHouseInterstitialNormalPrice);
