@@ -164,7 +164,7 @@ public class LevelPartsTests
 			StartFirstBotRound(run, out room);
 			LevelObject door = Obstacle(Child(room.Root.transform, "Door"), "animateByTrigger", true, "move", true, "movingSpeed", 1f, "triggerMoveAnimation", LevelObject.TriggerAnimation.ToTargetPoint);
 			LevelObject mill = Obstacle(Child(room.Root.transform, "Mill"), "rotateAroundPivot", true, "rotationSpeed", 90f);
-			LevelObject gate = Obstacle(Child(room.Root.transform, "Gate"), "animateByTrigger", true, "rotateAroundPivot", true, "rotationSpeed", 90f,
+			LevelObject gate = Obstacle(Child(room.Root.transform, "Gate"), "animateByTrigger", true, "rotateAroundPivot", true, "rotationSpeed", 80f,
 				"rotationDirection", LevelObject.RotationDirection.Right, "triggerRotationAnimation", LevelObject.TriggerAnimation.Endless);
 			GameObject switchPrefab = new GameObject("SwitchPrefab", typeof(Switch));
 			switchPrefab.GetComponent<Switch>().SwitchOn = Child(switchPrefab.transform, "On").gameObject;
@@ -180,12 +180,13 @@ public class LevelPartsTests
 			Assert.True(on.activeSelf);
 			run.Wait(1f);
 			Assert.InRange(doorBody.position.y, 0.9f, 1.1f);
-			Assert.InRange(gateBody.localEulerAngles.z, 268f, 272f);
+			Assert.InRange(gateBody.localEulerAngles.z, 278f, 282f);
 			run.Wait(1.5f);
 			Assert.False(on.activeSelf);
 			Assert.InRange(doorBody.position.y, 1.4f, 1.6f);
-			// The gate turned clockwise for two seconds and turns back the same way at the same speed.
-			Assert.InRange(gateBody.localEulerAngles.z, 223f, 227f);
+			// The gate turned clockwise for two seconds (160 degrees, short of the half turn where either way back is as short)
+			// and turns back the same way at the same speed.
+			Assert.InRange(gateBody.localEulerAngles.z, 238f, 242f);
 			run.Wait(2f);
 			Assert.Equal(0f, doorBody.position.y, 3);
 			Assert.Equal(0f, gateBody.localEulerAngles.z);
