@@ -133,6 +133,7 @@ namespace UnityEngine
 			SceneManagement.SceneManager.loaded.Clear();
 			PlayerPrefs.Reload();
 			Application.ResetDataPath();
+			Time.Reset();
 			QuitRequested = false;
 		}
 

@@ -23,5 +23,13 @@ namespace UnityEngine
 		}
 
 		internal static void StepFixed() { fixedTime += fixedDeltaTime; }
+
+		// A new start of the engine (PlayerLoop.Reset) begins at time 0, at normal speed.
+		internal static void Reset()
+		{
+			time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = 0f;
+			timeScale = 1f;
+			frameCount = 0;
+		}
 	}
 }
