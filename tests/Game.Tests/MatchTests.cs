@@ -56,8 +56,11 @@ public class MatchTests
 
 	internal static void PlayRound(GameRun run) { Score(run, RoundStarted(run)); }
 
+	// All of the player's matches on the server: no timestamp is sent, so a match that changed in a wall-clock second before
+	// the one in which the last list request began is not left out.
 	internal static List<MultiplayerMatch> ServerMatches(GameRun run)
 	{
+		GameState.Instance.LastTimeMatchFetchedTimestampInTicks = 0;
 		List<MultiplayerMatch> listed = null;
 		ServerCommunicationController.OnMatchListReceived += matches => listed = matches;
 		ServerCommunicationController.Instance.GetFinishedMatches();
